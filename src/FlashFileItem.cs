@@ -1,0 +1,10 @@
+namespace CallaFen
+{
+    public class FlashFileItem : FileItemBase
+    {
+        public static string Ext()
+        {
+            return "*.swf";
+        }
+    }
+}

@@ -1,0 +1,19 @@
+namespace CallaFen
+{
+    /// <summary>
+    /// The program's user-interface strings.
+    /// </summary>
+    public static class ZjStr
+    {
+        public const string str_Null = "无";
+        public const string str_Eff_Suiji = "随机";
+        public const string str_Imgmode_Pingpu = "平铺";
+        public const string str_LineW_1 = "1像素";
+        public const string str_LineW_2 = "2像素";
+        public const string str_LineW_3 = "3像素";
+        // A font string: family, size in points, style, colour (see BindItem.GetFont).
+        public const string str_Songti12 = "宋体,12,Regular,White";
+        public const string str_FileFilter_Text = "文本文件";
+        public const string str_pptEff_Custom = "自定义";
+    }
+}
