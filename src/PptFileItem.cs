@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using System.IO;
 
 using PowerPoint = Microsoft.Office.Interop.PowerPoint;
+using Microsoft.Office.Core;
 
 namespace CallaFen
 {
@@ -87,6 +88,44 @@ namespace CallaFen
         public override Control Open()
         {
             return base.Open();
+        }
+
+        /// <summary>
+        /// Opens the file in PowerPoint, sets every slide's transition from AdvanceTime,
+        /// bAdvanceOnTime and entryEffect, and runs the show; objApp_SlideShowBegin places its window
+        /// at left top width height.
+        /// </summary>
+        public override bool Load()
+        {
+            app = new PowerPoint.Application();
+            ver = app.Version;
+
+            // 放映时不要小助手: 开着就关掉, Close 时恢复
+            bAssistantOn = app.Assistant.On;
+            bNoSupport = bAssistantOn;
+            if (bNoSupport)
+                app.Assistant.On = false;
+
+            objPresSet = app.Presentations;
+            objPres = objPresSet.Open(FileName, MsoTriState.msoTrue, MsoTriState.msoFalse, MsoTriState.msoFalse);
+            objSlides = objPres.Slides;
+            objSldRng = objSlides.Range();
+            objSST = objSldRng.SlideShowTransition;
+            objSST.AdvanceOnTime = bAdvanceOnTime ? MsoTriState.msoTrue : MsoTriState.msoFalse;
+            objSST.AdvanceTime = AdvanceTime;
+            if (_pptEff == 0)
+                objSST.EntryEffect = PowerPoint.PpEntryEffect.ppEffectNone;
+            else if (_pptEff == 1)
+                objSST.EntryEffect = PowerPoint.PpEntryEffect.ppEffectRandom;
+            // 2: 用文件自己的切换效果
+
+            app.SlideShowBegin += objApp_SlideShowBegin;
+            app.SlideShowEnd += objApp_SlideShowEnd;
+
+            state = State.Looping;
+            objSSS = objPres.SlideShowSettings;
+            objSSS.Run();
+            return true;
         }
 
         /// <summary>
