@@ -204,7 +204,7 @@ namespace CallaFen.Tests
         public void PlayTurnsPagesEveryStayTimeAndStartsAFinishedItemAgain()
         {
             string cur = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "TxNone.cur");
-            File.Copy(Path.Combine(Path.GetDirectoryName(typeof(MainForm).Assembly.Location), "TxNone.cur"), cur, true);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TxNone.cur"), cur, true);
             LspConfig cfg = new LspConfig();
             cfg.HideMouse = true;
             string text = "";
