@@ -34,6 +34,8 @@ namespace CallaFen
             form = new PlayForm(main_form);
             form.led_window = this;
             form.iDegree = cfg.Rotation;
+            // Mono gives a form without an icon a dialog frame even when it has no border.
+            form.ShowIcon = true;
             form.StartPosition = FormStartPosition.Manual;
             form.Text = Name;
             form.Bounds = new System.Drawing.Rectangle(Left, Top, Width, Height);
