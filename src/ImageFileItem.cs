@@ -1,8 +1,69 @@
+using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
+
 namespace CallaFen
 {
     public class ImageFileItem : FileItemBase
     {
+        /// <summary>
+        /// True while the item keeps the options it was created with; EffectItem clears it when
+        /// one of them is changed.
+        /// </summary>
         public bool sameOpt;
+
+        protected MyImageBox image_box;
+        protected Bitmap image;
+
+        public ImageFileItem()
+        {
+            sameOpt = true;
+        }
+
+        /// <summary>
+        /// A picture file shown in a MyImageBox.
+        /// </summary>
+        public override Control Open()
+        {
+            image_box = new MyImageBox();
+            return image_box;
+        }
+
+        /// <summary>
+        /// Loads a copy of the picture, so the file stays unlocked, laid out as the box's
+        /// DisplayMode says: 平铺 tiles it at its own size, 拉伸 stretches it over the item.
+        /// </summary>
+        public override bool Load()
+        {
+            if (image_box == null || !File.Exists(FileName))
+            {
+                return false;
+            }
+            Bitmap old = image;
+            using (FileStream fs = new FileStream(FileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (Image img = Image.FromStream(fs))
+            {
+                image = new Bitmap(img);
+            }
+            image_box.BackColor = _parent.BgColor;
+            if (image_box.DisplayMode == ZjStr.str_Imgmode_Lashen)
+            {
+                image_box.BackgroundImage = null;
+                image_box.SizeMode = PictureBoxSizeMode.StretchImage;
+                image_box.Image = image;
+            }
+            else
+            {
+                image_box.Image = null;
+                image_box.BackgroundImageLayout = ImageLayout.Tile;
+                image_box.BackgroundImage = image;
+            }
+            if (old != null)
+            {
+                old.Dispose();
+            }
+            return true;
+        }
 
         public static string Ext()
         {

@@ -8,6 +8,7 @@ namespace CallaFen
         public const string str_Null = "无";
         public const string str_Eff_Suiji = "随机";
         public const string str_Imgmode_Pingpu = "平铺";
+        public const string str_Imgmode_Lashen = "拉伸";
         public const string str_LineW_1 = "1像素";
         public const string str_LineW_2 = "2像素";
         public const string str_LineW_3 = "3像素";
