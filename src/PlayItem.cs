@@ -116,6 +116,7 @@ namespace CallaFen
         {
             hidden = false;
             Refresh();
+            led_window.Refresh();
         }
 
         /// <summary>
