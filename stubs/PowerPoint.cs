@@ -314,8 +314,8 @@ namespace Microsoft.Office.Interop.PowerPoint
                 ShowInTaskbar = false;
                 StartPosition = FormStartPosition.Manual;
                 Bounds = Screen.PrimaryScreen.Bounds;
-                BackColor = Color.Black;
-                ForeColor = Color.White;
+                BackColor = Color.White;
+                ForeColor = Color.Black;
             }
 
             protected override void OnPaint(PaintEventArgs e)
