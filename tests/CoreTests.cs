@@ -25,7 +25,7 @@ namespace CallaFen.Tests
         {
             if (main_form.led_window.Playing)
                 main_form.led_window.Stop();
-            Form.Dispose();
+            Form.Close(); // FormClosing removes its message filter; Dispose alone leaves it for the next test
             main_form.Dispose();
         }
 
