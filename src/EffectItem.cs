@@ -69,7 +69,7 @@ namespace CallaFen
                         (this as ImageFileItem).sameOpt = false;
                     }
 					if (_parent != null)
-						_parent.SetEffect(_EffectName, float.Parse(_EffectTime));
+						_parent.SetEffect(_EffectName, float.TryParse(_EffectTime, out float tm) && tm >= 1 ? tm : 1);
                 }
             }
         }

@@ -21,6 +21,17 @@ namespace CallaFen
         protected LEDWindow led_window;
         protected string effect_name = ZjStr.str_Null;
         protected float effect_time = 1;
+        /// <summary>
+        /// The transitions that exist; the random one picks among them.
+        /// </summary>
+        static readonly string[] Effects = new string[] {
+            ZjStr.str_Eff_Zuocachu, ZjStr.str_Eff_Shangcachu, ZjStr.str_Eff_Zuofeiru, ZjStr.str_Eff_Shangfeiru
+        };
+        static Random random = new Random();
+        // The page shown before the new one, and the transition between them.
+        private GDIDC prev_dc = new GDIDC();
+        private string effect;
+        private DateTime effect_start;
         private bool hidden;
         private DateTime next_page;
         private Rectangle bounds = new Rectangle(0, 0, 64, 32);
@@ -58,6 +69,12 @@ namespace CallaFen
                 Ctrl.Visible = false;
                 Ctrl.Bounds = bounds;
                 led.form.Controls.Add(Ctrl);
+                if (Ctrl is MyTextBox)
+                {
+                    // Mono's rich text box loses the text's fonts and colours when its handle
+                    // is made after the text is set: it is made now.
+                    IntPtr handle = Ctrl.Handle;
+                }
             }
         }
 
@@ -185,6 +202,7 @@ namespace CallaFen
             }
             else if (Item is TextItemItem)
             {
+                ((MyTextBox)Ctrl).bNoSpace = ((TextItemItem)Item).NoSpace;
                 ((MyTextBox)Ctrl).SetItem((TextItemItem)Item);
             }
             Refresh();
@@ -233,6 +251,7 @@ namespace CallaFen
                 return;
             }
             next_page = DateTime.Now.AddSeconds(StayTime());
+            StartEffect();
             if (Finished())
             {
                 Load();
@@ -241,6 +260,17 @@ namespace CallaFen
             {
                 SaveImage();
             }
+        }
+
+        /// <summary>
+        /// Keeps the page shown now and starts the transition to the next one.
+        /// </summary>
+        private void StartEffect()
+        {
+            prev_dc.CreateBitmap(Width, Height);
+            dc.Draw(prev_dc.hDC, 0, 0, 0, 0);
+            effect = effect_name == ZjStr.str_Eff_Suiji ? Effects[random.Next(Effects.Length)] : effect_name;
+            effect_start = DateTime.Now;
         }
 
         private bool Finished()
@@ -260,7 +290,8 @@ namespace CallaFen
 
         /// <summary>
         /// Copies the item's page into the LED frame; a video is drawn by its box, a screen copy
-        /// is taken again for every frame.
+        /// is taken again for every frame. While playing, a new page comes over the previous one
+        /// by its transition in effect_time seconds.
         /// </summary>
         public void Draw(GDIDC frame)
         {
@@ -276,6 +307,21 @@ namespace CallaFen
             if (Ctrl is MyDrawPanel)
             {
                 SaveImage();
+            }
+            float t = (float)(DateTime.Now - effect_start).TotalSeconds / effect_time;
+            if (Playing && t < 1 && Array.IndexOf(Effects, effect) >= 0)
+            {
+                prev_dc.Draw(frame.hDC, Left, Top, 0, 0);
+                int w = (int)(Width * t), h = (int)(Height * t);
+                if (effect == ZjStr.str_Eff_Zuocachu)
+                    dc.Draw(frame.hDC, Left, Top, w, Height, 0, 0);
+                else if (effect == ZjStr.str_Eff_Shangcachu)
+                    dc.Draw(frame.hDC, Left, Top, Width, h, 0, 0);
+                else if (effect == ZjStr.str_Eff_Zuofeiru)
+                    dc.Draw(frame.hDC, Left, Top, w, Height, Width - w, 0);
+                else
+                    dc.Draw(frame.hDC, Left, Top, Width, h, 0, Height - h);
+                return;
             }
             dc.Draw(frame.hDC, Left, Top, 0, 0);
         }

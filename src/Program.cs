@@ -16,7 +16,8 @@ namespace CallaFen
         };
 
         /// <summary>
-        /// CallaFen.exe ITEM...: a file, screen:X,Y,W,H, window:TITLE, or a text to show.
+        /// CallaFen.exe ITEM...: a file, screen:X,Y,W,H, window:TITLE, seamless:TEXT
+        /// (a text that scrolls round without a gap), or a text to show.
         /// </summary>
         [STAThread]
         static void Main(string[] args)
@@ -38,6 +39,12 @@ namespace CallaFen
             if (arg.StartsWith("screen:") || arg.StartsWith("window:"))
             {
                 return new LspCopyBox(led, arg);
+            }
+            if (arg.StartsWith("seamless:"))
+            {
+                TextItemItem text = new TextItemItem(arg.Substring("seamless:".Length));
+                text.NoSpace = true;
+                return new PlayItem(led, text);
             }
             if (File.Exists(arg))
             {

@@ -10,6 +10,10 @@ namespace CallaFen
         public string Rtf;
         public bool Kongge;
         public bool Outline;
+        /// <summary>
+        /// Scrolls round without a gap of background: handed to the box's bNoSpace.
+        /// </summary>
+        public bool NoSpace { get; set; }
 
         public TextItemItem()
         {

@@ -7,6 +7,11 @@ namespace CallaFen
     {
         public const string str_Null = "无";
         public const string str_Eff_Suiji = "随机";
+        // The transitions PlayItem draws between two pages.
+        public const string str_Eff_Zuocachu = "从左擦除";
+        public const string str_Eff_Shangcachu = "从上擦除";
+        public const string str_Eff_Zuofeiru = "从左飞入";
+        public const string str_Eff_Shangfeiru = "从上飞入";
         public const string str_Imgmode_Pingpu = "平铺";
         public const string str_LineW_1 = "1像素";
         public const string str_LineW_2 = "2像素";
