@@ -12,16 +12,14 @@ using System.Windows.Forms;
 
 namespace DirectShowLib
 {
-    /// <summary>Base of the stand-in's objects (see DsObject.cs for how Mono sees them).</summary>
-    public partial class DsObject
-    {
-    }
-
-    /// <summary>A filter: its pins and the graph it has joined.</summary>
+    /// <summary>A filter: its pins and the graph it has joined. Under Mono another object reaches a
+    /// filter through a proxy, which passes method calls but no field access, and a filter's own
+    /// `this` is no COM object: so pins learn their filter from the graph it is added to.</summary>
     public class DsFilter : DsObject, IBaseFilter
     {
-        internal List<DsPin> Pins = new List<DsPin>();
-        internal FilterGraph Graph;
+        List<DsPin> pins = new List<DsPin>();
+        internal List<DsPin> Pins { get { return pins; } }
+        internal FilterGraph Graph { get; private set; }
 
         public int JoinFilterGraph(IFilterGraph pGraph, string pName)
         {
@@ -29,15 +27,13 @@ namespace DirectShowLib
             return 0;
         }
 
-        internal DsPin AddPin(string name, PinDirection dir, Guid category, Guid major, Guid sub)
+        protected void AddPin(string name, PinDirection dir, Guid category, Guid major, Guid sub)
         {
-            DsPin pin = new DsPin(this, name, dir, category, major, sub);
-            Pins.Add(pin);
-            return pin;
+            pins.Add(new DsPin(name, dir, category, major, sub));
         }
     }
 
-    public class DsPin : DsObject, IPin
+    public class DsPin : IPin
     {
         internal DsFilter Filter;
         internal string Name;
@@ -46,9 +42,9 @@ namespace DirectShowLib
         internal AMMediaType Type = new AMMediaType();
         internal DsPin ConnectedTo;
 
-        internal DsPin(DsFilter filter, string name, PinDirection dir, Guid category, Guid major, Guid sub)
+        internal DsPin(string name, PinDirection dir, Guid category, Guid major, Guid sub)
         {
-            Filter = filter; Name = name; Direction = dir; Category = category;
+            Name = name; Direction = dir; Category = category;
             Type.majorType = major; Type.subType = sub;
         }
 
@@ -69,6 +65,7 @@ namespace DirectShowLib
 
     class MediaTypeEnum : DsObject, IEnumMediaTypes
     {
+        static MediaTypeEnum() { Register(); }
         AMMediaType[] types;
         int next;
 
@@ -91,7 +88,8 @@ namespace DirectShowLib
     /// "avih", and an output pin for each stream.</summary>
     class FileSource : DsFilter
     {
-        public long Duration;
+        static FileSource() { Register(); }
+        internal long Duration { get; private set; }
 
         public static FileSource Open(string fileName)
         {
@@ -160,6 +158,7 @@ namespace DirectShowLib
     /// <summary>The default audio renderer: takes any audio stream (these machines play no sound).</summary>
     class AudioRenderer : DsFilter
     {
+        static AudioRenderer() { Register(); }
         public AudioRenderer()
         {
             AddPin("Audio Input pin (rendered)", PinDirection.Input, Guid.Empty, MediaType.Audio, Guid.Empty);
@@ -168,13 +167,15 @@ namespace DirectShowLib
 
     public class FilterGraph : DsObject, IFilterGraph2, IMediaControl, IMediaEventEx, IMediaSeeking, IBasicAudio
     {
+        static FilterGraph() { Register(); }
         const int E_ABORT = unchecked((int)0x80004004);
         const int E_INVALIDARG = unchecked((int)0x80070057);
         const int VFW_E_NOT_CONNECTED = unchecked((int)0x80040209);
         const int VFW_E_CANNOT_RENDER = unchecked((int)0x80040218);
         const int VFW_E_UNSUPPORTED_STREAM = unchecked((int)0x80040265);
 
-        internal List<DsFilter> Filters = new List<DsFilter>();
+        List<DsFilter> filters = new List<DsFilter>();
+        internal List<DsFilter> Filters { get { return filters; } }
         FilterState state = FilterState.Stopped;
         Stopwatch clock = new Stopwatch();
         long basePos;           // position when the clock was last started or stopped
@@ -198,14 +199,16 @@ namespace DirectShowLib
             DsFilter f = pFilter as DsFilter;
             if (f == null)
                 return E_INVALIDARG;
-            Filters.Add(f);
+            filters.Add(f);
+            foreach (DsPin p in f.Pins)
+                p.Filter = f;
             return f.JoinFilterGraph(this, pName);
         }
 
         public int RemoveFilter(IBaseFilter pFilter)
         {
             DsFilter f = pFilter as DsFilter;
-            if (f == null || !Filters.Remove(f))
+            if (f == null || !filters.Remove(f))
                 return E_INVALIDARG;
             foreach (DsPin p in f.Pins)
                 if (p.ConnectedTo != null)
@@ -247,7 +250,7 @@ namespace DirectShowLib
 
         DsPin FindInput(DsPin o)
         {
-            foreach (DsFilter f in Filters)
+            foreach (DsFilter f in filters)
                 foreach (DsPin p in f.Pins)
                     if (p.Accepts(o))
                         return p;
@@ -455,6 +458,7 @@ namespace DirectShowLib
 
     public class CaptureGraphBuilder2 : DsObject, ICaptureGraphBuilder2
     {
+        static CaptureGraphBuilder2() { Register(); }
         const int E_FAIL = unchecked((int)0x80004005);
         const int E_NOINTERFACE = unchecked((int)0x80004002);
         FilterGraph graph;
@@ -540,6 +544,7 @@ namespace DirectShowLib
     /// audio in, through its crossbar; a capture and a preview video pin and an audio pin out.</summary>
     class CaptureDevice : DsFilter
     {
+        static CaptureDevice() { Register(); }
         public const string DeviceName = "Analog TV Capture (stand-in)";
 
         public CaptureDevice()
@@ -552,7 +557,7 @@ namespace DirectShowLib
         }
     }
 
-    class DeviceMoniker : DsObject, IMoniker
+    class DeviceMoniker : IMoniker
     {
         string name;
         public DeviceMoniker(string deviceName) { name = deviceName; }
@@ -569,6 +574,7 @@ namespace DirectShowLib
     /// audio/video partner.</summary>
     class Crossbar : DsFilter, IAMCrossbar
     {
+        static Crossbar() { Register(); }
         const int E_INVALIDARG = unchecked((int)0x80070057);
         const int S_FALSE = 1;
         static readonly PhysicalConnectorType[] outputs = {
@@ -635,6 +641,7 @@ namespace DirectShowLib
     /// <summary>An analogue TV tuner for channels 0 to 99, with one property page.</summary>
     class TvTuner : DsFilter, IAMTVTuner, ISpecifyPropertyPages
     {
+        static TvTuner() { Register(); }
         public const int MinChannel = 0, MaxChannel = 99;
         static readonly Guid TunerPage = new Guid("266EEE41-6C63-11cf-8A03-00AA006ECB65");
         int channel = MinChannel;
@@ -674,6 +681,7 @@ namespace DirectShowLib
     /// numbered from 1.</summary>
     public class DVDNavigator : DsFilter, Dvd.IDvdControl2, Dvd.IDvdInfo2
     {
+        static DVDNavigator() { Register(); }
         bool resetOnStop = true;
         int button;
 

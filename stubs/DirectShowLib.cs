@@ -166,6 +166,7 @@ namespace DirectShowLib
     {
         int RepaintVideo(IntPtr hwnd, IntPtr hdc);
     }
+    [Guid("C6E13380-30AC-11d0-A18C-00A0C9118956")]
     public interface IAMCrossbar
     {
         int get_PinCounts(out int OutputPinCount, out int InputPinCount);
@@ -178,6 +179,7 @@ namespace DirectShowLib
     {
         int GetDisplayName(object pbc, IMoniker pmkToLeft, out string ppszDisplayName);
     }
+    [Guid("211A8766-03AC-11d1-8D13-00AA00BD8339")]
     public interface IAMTVTuner
     {
         int ChannelMinMax(out int lChannelMin, out int lChannelMax);

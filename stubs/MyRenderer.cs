@@ -16,6 +16,7 @@ namespace CallaFen
     /// <summary>The decoder: takes any video in and gives uncompressed video out.</summary>
     public class FFDShowFilter : DsFilter
     {
+        static FFDShowFilter() { Register(); }
         public FFDShowFilter()
         {
             AddPin("In", PinDirection.Input, Guid.Empty, MediaType.Video, Guid.Empty);
@@ -25,6 +26,7 @@ namespace CallaFen
 
     public class MyRenderer : DsFilter, IDrawVideo
     {
+        static MyRenderer() { Register(); }
         public MyRenderer()
         {
             AddPin("VMR Input0", PinDirection.Input, Guid.Empty, MediaType.Video, Guid.Empty);
