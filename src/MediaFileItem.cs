@@ -1,3 +1,4 @@
+using System.Reflection;
 using System.Windows.Forms;
 
 namespace CallaFen
@@ -25,6 +26,9 @@ namespace CallaFen
                 return false;
             media_box.Stop();
             media_box.Load(FileName);
+            // MyMediaBox.Draw paints only while Visible, and Mono maps a visible child's window over
+            // the form: the hidden box is marked visible (Mono's flag) without showing its window.
+            typeof(Control).GetField("is_visible", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(media_box, true);
             if (media_box.bStop)
                 return false;
             media_box.Play();

@@ -13,7 +13,6 @@ namespace CallaFen.Tests
     {
         const long Second = 10000000;
 
-        /// <summary>A RIFF file: form type, then chunks given as id and body.</summary>
         static string Riff(string name, string form, params object[] chunks)
         {
             MemoryStream ms = new MemoryStream();
@@ -46,7 +45,7 @@ namespace CallaFen.Tests
             return Riff(name, "AVI ", "avih", Ints(100000, 0, 0, 0, frames, 0, 0, 0, 0, 0), "LIST", strl);
         }
 
-        /// <summary>A WAVE whose header gives `seconds` of 8 kHz 8-bit mono (its data is left out).</summary>
+        /// <summary>A WAVE whose header gives `seconds` of 8 kHz 8-bit mono (no samples follow).</summary>
         static string Wav(string name, int seconds)
         {
             string path = Riff(name, "WAVE", "fmt ", Ints(0x10001, 8000, 8000, 0x80001));
@@ -80,6 +79,13 @@ namespace CallaFen.Tests
             Stopwatch sw = Stopwatch.StartNew();
             main.led_window.Play();
             Assert.Equal(MyMediaBox.VideoState.vsPlay, box.state);
+            GDIDC frame = new GDIDC();
+            frame.CreateBitmap(256, 128);
+            item.Draw(frame);               // the renderer paints the hidden box's picture
+            string fn = Path.Combine(Path.GetTempPath(), "media-frame.bmp");
+            frame.SaveToFile(fn);
+            using (System.Drawing.Bitmap b = new System.Drawing.Bitmap(fn))
+                Assert.NotEqual(0, b.GetPixel(5, 5).ToArgb() & 0xFFFFFF);
             Assert.True(PumpUntil(() => box.isLoop, 3000));
             Assert.InRange(sw.ElapsedMilliseconds, 600, 1000);
             Assert.Equal(MyMediaBox.VideoState.vsStop, box.state);
@@ -122,7 +128,6 @@ namespace CallaFen.Tests
             Assert.Equal(2 * Second + 5000000 + 400000, box.GetCurrentPos());
             box.Play();
             Assert.True(PumpUntil(() => box.isLoop, 1500));
-            box.SetMute(false);
         }
 
         [Fact]
@@ -137,7 +142,7 @@ namespace CallaFen.Tests
             IAMCrossbar xbar = (IAMCrossbar)typeof(MyMediaBox).GetField("xbar",
                 System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(box);
             int routed;
-            Assert.Equal(0, box.RouteAPin(1));
+            Assert.Equal(0, box.RouteAPin(1));   // line audio
             Assert.Equal(0, box.RouteVPin(1));
             xbar.get_IsRoutedTo(1, out routed);
             Assert.Equal(4, routed);            // composite video leaves the line audio
