@@ -3,7 +3,9 @@
 // (ArgumentException "Value must be a Com object"), so MyMediaBox.Close would stop at the first release
 // and LoadDVD at its first IEnumMediaTypes. Mono counts as a COM object an instance of a class derived
 // from a [ComImport] class; creating one asks ExtensibleClassFactory's callback (registered in each
-// class's static constructor) for the IUnknown it wraps: here a minimal reference-counted one.
+// class's static constructor) for the IUnknown it wraps: here a minimal reference-counted one. Mono finds
+// no code for the [ComImport] class's own constructor and says so once, on stdout, with a note that the
+// install is broken (it is not): the first object is made with stdout and stderr sent to /dev/null.
 using System;
 using System.Runtime.InteropServices;
 
@@ -23,6 +25,29 @@ namespace DirectShowLib
         static QueryInterfaceFn queryInterface = QueryInterface;
         static RefCountFn addRef = AddRef, release = Release;
         static IntPtr vtable;
+
+        [DllImport("libc")] static extern int open(string path, int flags);
+        [DllImport("libc")] static extern int dup(int fd);
+        [DllImport("libc")] static extern int dup2(int fd, int fd2);
+        [DllImport("libc")] static extern int close(int fd);
+        [DllImport("libc")] static extern int fflush(IntPtr stream);
+
+        class First : DsObject
+        {
+            static First() { Register(); }
+        }
+
+        static DsObject()
+        {
+            int nul = open("/dev/null", 1), o = dup(1), e = dup(2);
+            dup2(nul, 1);
+            dup2(nul, 2);
+            new First();
+            fflush(IntPtr.Zero);
+            dup2(o, 1);
+            dup2(e, 2);
+            close(nul); close(o); close(e);
+        }
 
         /// <summary>Called from the static constructor of each class that is created.</summary>
         protected static void Register()

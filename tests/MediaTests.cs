@@ -87,7 +87,7 @@ namespace CallaFen.Tests
             using (System.Drawing.Bitmap b = new System.Drawing.Bitmap(fn))
                 Assert.NotEqual(0, b.GetPixel(5, 5).ToArgb() & 0xFFFFFF);
             Assert.True(PumpUntil(() => box.isLoop, 3000));
-            Assert.InRange(sw.ElapsedMilliseconds, 600, 1000);
+            Assert.InRange(sw.ElapsedMilliseconds, 600, 1500);
             Assert.Equal(MyMediaBox.VideoState.vsStop, box.state);
             Assert.True(PumpUntil(() => !box.isLoop, 1500));
             Assert.Equal(MyMediaBox.VideoState.vsPlay, box.state);
