@@ -18,7 +18,7 @@ namespace CallaFen.Tests
 
         public void Dispose()
         {
-            if (main != null) { main.led_window.Stop(); main.led_window.form.Dispose(); main.Dispose(); }
+            if (main != null) { main.led_window.Stop(); main.led_window.form.Close(); main.Dispose(); }
             Directory.Delete(dir, true);
         }
 

@@ -18,7 +18,7 @@ namespace CallaFen.Tests
         {
             MainForm main = TestLed.Start(new LspConfig(), arg);
             try { body(main.led_window.GetLED().page.Items[0]); }
-            finally { main.led_window.Stop(); main.led_window.form.Dispose(); main.Dispose(); }
+            finally { main.led_window.Stop(); main.led_window.form.Close(); main.Dispose(); }
         }
 
         static string File(string ext, string text)
