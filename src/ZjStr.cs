@@ -15,5 +15,9 @@ namespace CallaFen
         public const string str_Songti12 = "宋体,12,Regular,White";
         public const string str_FileFilter_Text = "文本文件";
         public const string str_pptEff_Custom = "自定义";
+        // What a screen copy item copies (LspCopyBox.dictCBDestType).
+        public const string str_CopyDest_Zhuomian = "桌面";
+        public const string str_CopyDest_Chuangkou = "窗口";
+        public const string str_CopyDest_LED = "LED";
     }
 }
