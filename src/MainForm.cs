@@ -67,6 +67,15 @@ namespace CallaFen
             base.OnLoad(e);
             led_window.form.Show();
             AdjustMyPosition(led_window.form);
+        }
+
+        /// <summary>
+        /// The first frame is drawn once the windows are on the screen, so a screen copy sees them.
+        /// </summary>
+        protected override void OnShown(EventArgs e)
+        {
+            base.OnShown(e);
+            Application.DoEvents();
             led_window.Refresh();
         }
 
