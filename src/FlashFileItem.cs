@@ -7,7 +7,7 @@ namespace CallaFen
         protected MyWebBox web_box;
 
         /// <summary>
-        /// A Flash movie shown in a MyWebBox.
+        /// A Flash movie (or, for WordFileItem, a document) shown in a MyWebBox.
         /// </summary>
         public override Control Open()
         {
@@ -17,7 +17,7 @@ namespace CallaFen
         }
 
         /// <summary>
-        /// Opens the movie from its start; bDocOk is set when it has loaded.
+        /// Opens the file from its start; bDocOk is set when it has loaded.
         /// </summary>
         public override bool Load()
         {
