@@ -464,7 +464,7 @@ namespace CallaFen {
 
 			try {
 				if (string.IsNullOrEmpty(main_form.myPattern) || !System.IO.File.Exists(main_form.myPattern)) {
-					bmpTexture = new Bitmap(System.Windows.Forms.Application.StartupPath + "\\lsppro6.bmp");
+					bmpTexture = new Bitmap(System.IO.Path.Combine(System.Windows.Forms.Application.StartupPath, "lsppro6.bmp"));
 				}
 				else {
 					bmpTexture = new Bitmap(main_form.myPattern);
