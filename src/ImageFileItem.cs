@@ -30,8 +30,8 @@ namespace CallaFen
         }
 
         /// <summary>
-        /// Loads a copy of the picture, so the file stays unlocked, laid out as the box's
-        /// DisplayMode says: 平铺 tiles it at its own size, 拉伸 stretches it over the item.
+        /// Loads a copy of the picture, so the file stays unlocked, tiled at its own size (平铺,
+        /// the box's DisplayMode).
         /// </summary>
         public override bool Load()
         {
@@ -46,18 +46,8 @@ namespace CallaFen
                 image = new Bitmap(img);
             }
             image_box.BackColor = _parent.BgColor;
-            if (image_box.DisplayMode == ZjStr.str_Imgmode_Lashen)
-            {
-                image_box.BackgroundImage = null;
-                image_box.SizeMode = PictureBoxSizeMode.StretchImage;
-                image_box.Image = image;
-            }
-            else
-            {
-                image_box.Image = null;
-                image_box.BackgroundImageLayout = ImageLayout.Tile;
-                image_box.BackgroundImage = image;
-            }
+            image_box.BackgroundImageLayout = ImageLayout.Tile;
+            image_box.BackgroundImage = image;
             if (old != null)
             {
                 old.Dispose();

@@ -13,7 +13,6 @@ namespace CallaFen
         public const string str_Eff_Zuofeiru = "从左飞入";
         public const string str_Eff_Shangfeiru = "从上飞入";
         public const string str_Imgmode_Pingpu = "平铺";
-        public const string str_Imgmode_Lashen = "拉伸";
         public const string str_LineW_1 = "1像素";
         public const string str_LineW_2 = "2像素";
         public const string str_LineW_3 = "3像素";

@@ -65,15 +65,6 @@ namespace CallaFen.Tests
         }
 
         [Fact]
-        public void StretchModeScalesPictureOverItem()
-        {
-            PlayItem item = Start(Picture("logo.png", Color.Red, Color.Blue), "notes");
-            ((MyImageBox)item.Ctrl).DisplayMode = ZjStr.str_Imgmode_Lashen;
-            item.Load();
-            Assert.Equal(new uint[] { Red, Red, Blue }, new[] { Px(item.dc, 17, 30), Px(item.dc, 60, 30), Px(item.dc, 200, 30) });
-        }
-
-        [Fact]
         public void FileStaysUnlockedAndIsReadAgainOnLoad()
         {
             string fn = Picture("logo.png", Color.Red, Color.Blue);
