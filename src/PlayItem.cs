@@ -93,13 +93,13 @@ namespace CallaFen
         public int Width
         {
             get { return bounds.Width; }
-            set { bounds.Width = value; SetBounds(); }
+            set { bounds.Width = value; Refresh(); }
         }
 
         public int Height
         {
             get { return bounds.Height; }
-            set { bounds.Height = value; SetBounds(); }
+            set { bounds.Height = value; Refresh(); }
         }
 
         private void SetBounds()
@@ -137,7 +137,7 @@ namespace CallaFen
         }
 
         /// <summary>
-        /// Draws the page again at the item's size.
+        /// Draws the page again at the item's size; a new Width or Height does so at once.
         /// </summary>
         public void Refresh()
         {

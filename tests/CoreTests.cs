@@ -73,6 +73,7 @@ namespace CallaFen.Tests
         [Fact]
         public void StartTilesTheItemsAndDrawsEachIntoTheFrame()
         {
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "lsppro6.bmp"), Path.Combine(Application.StartupPath, "lsppro6.bmp"), true);
             main_form = TestLed.Start(new LspConfig(), TextFile("a.txt", "AAAA"), TextFile("b.txt", "BBBB"), "Hello");
 
             Assert.Equal(3, Form.page.Items.Count);
@@ -84,6 +85,12 @@ namespace CallaFen.Tests
                 Assert.Equal(new Rectangle(0, 42 * i, 256, 42), new Rectangle(Item(i).Left, Item(i).Top, Item(i).Width, Item(i).Height));
                 Assert.True(Lit(frame, new Rectangle(2, 42 * i + 2, 250, 38)) > 10, "item " + i + " has no text in the frame");
             }
+
+            // Where no item covers the LED, the texture shows with the LED's name at the corners and the centre.
+            Form.page.Items.Clear();
+            frame = Frame();
+            foreach (Point p in new[] { new Point(0, 0), new Point(216, 0), new Point(0, 108), new Point(216, 108), new Point(108, 54) })
+                Assert.True(Lit(frame, new Rectangle(p, new Size(40, 20))) > 10, "no name at " + p);
         }
 
         [Fact]
@@ -146,7 +153,15 @@ namespace CallaFen.Tests
         [Fact]
         public void MenuPlacesSizesTilesAndReordersItems()
         {
-            main_form = TestLed.Start(new LspConfig(), "x", "y", "z");
+            string red = Path.Combine(dir, "red.png");
+            using (Bitmap bmp = new Bitmap(8, 8))
+            {
+                Graphics.FromImage(bmp).Clear(Color.Red);
+                bmp.Save(red);
+            }
+            LspConfig cfg = new LspConfig();
+            cfg.Pattern = red;
+            main_form = TestLed.Start(cfg, "x", "y", "z");
             PlayItem item = Item(0);
             Form.SelectItem(item);
             item.Width = 100;
@@ -168,14 +183,18 @@ namespace CallaFen.Tests
             Menu("水平3Menu");
             Menu("垂直2Menu");
             Assert.Equal(new Size(85, 64), new Size(item.Width, item.Height));
+
+            // Tiling draws each item at its new size: its background, not the red texture, fills it.
+            Menu("水平平铺Menu");
+            Assert.Equal(new[] { 0, 85, 170 }, Form.page.Items.ConvertAll(i => i.Left).ToArray());
+            Assert.Equal(Color.Black.ToArgb(), Frame().GetPixel(40, 100).ToArgb());
+            Menu("垂直平铺Menu");
+            Assert.Equal(new[] { 0, 42, 84 }, Form.page.Items.ConvertAll(i => i.Top).ToArray());
+            Assert.Equal(Color.Black.ToArgb(), Frame().GetPixel(200, 20).ToArgb());
+            Form.SelectItem(item);
             Menu("水平全屏Menu");
             Menu("垂直全屏Menu");
             Assert.Equal(new Size(256, 128), new Size(item.Width, item.Height));
-
-            Menu("水平平铺Menu");
-            Assert.Equal(new[] { 0, 85, 170 }, Form.page.Items.ConvertAll(i => i.Left).ToArray());
-            Menu("垂直平铺Menu");
-            Assert.Equal(new[] { 0, 42, 84 }, Form.page.Items.ConvertAll(i => i.Top).ToArray());
 
             // The z-order commands change the drawing order: the last item is drawn on top.
             foreach (PlayItem i in Form.page.Items)
