@@ -58,6 +58,8 @@ namespace CallaFen
             {
                 MyTextBox text_box = new MyTextBox();
                 text_box.bMultiline = false;
+                // One line never wraps; Mono's rich text box throws in DrawBuf once its line wraps.
+                text_box.WordWrap = false;
                 Ctrl = text_box;
             }
             if (item is EffectItem)

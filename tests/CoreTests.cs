@@ -161,7 +161,7 @@ namespace CallaFen.Tests
             }
             LspConfig cfg = new LspConfig();
             cfg.Pattern = red;
-            main_form = TestLed.Start(cfg, "x", "y", "z");
+            main_form = TestLed.Start(cfg, "x", "Hello, LED", "z");
             PlayItem item = Item(0);
             Form.SelectItem(item);
             item.Width = 100;
