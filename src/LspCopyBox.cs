@@ -63,7 +63,7 @@ namespace CallaFen
         }
 
         /// <summary>
-        /// The open window of the program whose title is the name, looked up until it is found
+        /// The open window, of any program, whose title is the name, looked up until it is found
         /// (the main window is open only once it is shown, after the items are made); DestW and
         /// DestH take its client size.
         /// </summary>
@@ -73,15 +73,12 @@ namespace CallaFen
             {
                 if (dest_handle == IntPtr.Zero)
                 {
-                    foreach (Form form in Application.OpenForms)
+                    dest_handle = WinApi.FindWindow(null, dest_name);
+                    WinApi.RECT rc;
+                    if (dest_handle != IntPtr.Zero && WinApi.GetClientRect(dest_handle, out rc))
                     {
-                        if (form.Text == dest_name)
-                        {
-                            dest_handle = form.Handle;
-                            DestW = form.ClientSize.Width;
-                            DestH = form.ClientSize.Height;
-                            break;
-                        }
+                        DestW = rc.Right - rc.Left;
+                        DestH = rc.Bottom - rc.Top;
                     }
                 }
                 return dest_handle;

@@ -1,6 +1,7 @@
-// WinApi: a managed stand-in for the Windows API calls (user32's SendMessage/SetWindowPos, kernel32's
-// LoadLibrary, the RichEdit messages) on machines without it. Messages are carried out on the WinForms
-// control that owns the window handle; pixels go through GdiApi.
+// WinApi: a managed stand-in for the Windows API calls (user32's SendMessage/SetWindowPos/FindWindow/
+// GetClientRect, kernel32's LoadLibrary, the RichEdit messages) on machines without it. Messages are carried
+// out on the WinForms control that owns the window handle; windows are found and measured over libX11;
+// pixels go through GdiApi.
 using System;
 using System.Drawing;
 using System.Drawing.Text;
@@ -278,6 +279,69 @@ namespace CallaFen
                 x += runWidth;
                 k0 = k1;
             }
+        }
+
+        [DllImport("libX11")]
+        static extern IntPtr XOpenDisplay(IntPtr name);
+        [DllImport("libX11")]
+        static extern IntPtr XDefaultRootWindow(IntPtr display);
+        [DllImport("libX11")]
+        static extern int XQueryTree(IntPtr display, IntPtr w, out IntPtr root, out IntPtr parent, out IntPtr children, out int count);
+        [DllImport("libX11")]
+        static extern int XFetchName(IntPtr display, IntPtr w, out IntPtr name);
+        [DllImport("libX11")]
+        static extern int XFree(IntPtr data);
+        [DllImport("libX11")]
+        static extern int XGetGeometry(IntPtr display, IntPtr d, out IntPtr root, out int x, out int y,
+            out int width, out int height, out int border, out int depth);
+
+        static IntPtr display;
+
+        /// <summary>
+        /// The X window, of any program, whose name is the title: a top-level window, or the one a window
+        /// manager has put in its frame. The class is not looked at. Zero when there is none.
+        /// </summary>
+        public static IntPtr FindWindow(string lpClassName, string lpWindowName)
+        {
+            if (display == IntPtr.Zero)
+                display = XOpenDisplay(IntPtr.Zero);
+            return display == IntPtr.Zero ? IntPtr.Zero : FindNamed(XDefaultRootWindow(display), lpWindowName, 2);
+        }
+
+        static IntPtr FindNamed(IntPtr window, string name, int depth)
+        {
+            IntPtr root, parent, children, found = IntPtr.Zero;
+            int count;
+            if (depth == 0 || XQueryTree(display, window, out root, out parent, out children, out count) == 0)
+                return IntPtr.Zero;
+            for (int i = 0; i < count && found == IntPtr.Zero; i++)
+            {
+                IntPtr child = Marshal.ReadIntPtr(children, i * IntPtr.Size), text;
+                if (XFetchName(display, child, out text) != 0)
+                {
+                    if (Marshal.PtrToStringAnsi(text) == name)
+                        found = child;
+                    XFree(text);
+                }
+            }
+            for (int i = 0; i < count && found == IntPtr.Zero; i++)
+                found = FindNamed(Marshal.ReadIntPtr(children, i * IntPtr.Size), name, depth - 1);
+            if (children != IntPtr.Zero)
+                XFree(children);
+            return found;
+        }
+
+        /// <summary>The window's size as X has it; an X window has no frame of its own, so it is all client.</summary>
+        public static bool GetClientRect(IntPtr hWnd, out RECT lpRect)
+        {
+            IntPtr root;
+            int x, y, width, height, border, depth;
+            lpRect = new RECT();
+            if (display == IntPtr.Zero || XGetGeometry(display, hWnd, out root, out x, out y, out width, out height, out border, out depth) == 0)
+                return false;
+            lpRect.Right = width;
+            lpRect.Bottom = height;
+            return true;
         }
 
         const uint SWP_NOSIZE = 0x0001;

@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
@@ -20,7 +22,7 @@ namespace CallaFen.Tests
         }
 
         /// <summary>A plain window of one colour at a place on the screen.</summary>
-        static Form Patch(string title, Color color)
+        static Form Window(string title, Color color)
         {
             Form form = new Form();
             form.FormBorderStyle = FormBorderStyle.None;
@@ -28,9 +30,24 @@ namespace CallaFen.Tests
             form.Bounds = new Rectangle(600, 500, 120, 80);
             form.BackColor = color;
             form.Text = title;
+            return form;
+        }
+
+        static Form Patch(string title, Color color)
+        {
+            Form form = Window(title, color);
             form.Show();
             Pump(300);
             return form;
+        }
+
+        /// <summary>
+        /// Run as a program of its own (mono CallaFen.Tests.exe TITLE), this assembly shows a magenta
+        /// window with that title: another program's window to copy.
+        /// </summary>
+        public static void Main(string[] args)
+        {
+            Application.Run(Window(args[0], Color.Magenta));
         }
 
         static void Pump(int ms)
@@ -53,7 +70,7 @@ namespace CallaFen.Tests
             }
             finally
             {
-                main.led_window.form.Dispose();
+                main.led_window.form.Close(); // removes its message filter
                 main.Dispose();
             }
         }
@@ -89,16 +106,26 @@ namespace CallaFen.Tests
         }
 
         [Fact]
-        public void WindowByTitleShowsThatWindow()
+        public void WindowOfAnotherProgramIsFoundByItsTitle()
         {
-            using (Form patch = Patch("Lime window", Color.Lime))
+            using (Process other = Process.Start("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CallaFen.Tests.exe") + "\" Other"))
             {
-                WithCopy(Cfg(), "window:Lime window", (main, item) =>
+                try
                 {
-                    main.led_window.Refresh();
-                    Assert.Equal(patch.Handle, item.destHandle);
-                    Assert.Equal(Rgb(Color.Lime), Middle(item));
-                });
+                    for (int i = 0; i < 100 && WinApi.FindWindow(null, "Other") == IntPtr.Zero; i++)
+                        Pump(100);
+                    Pump(500);
+                    WithCopy(Cfg(), "window:Other", (main, item) =>
+                    {
+                        main.led_window.Refresh();
+                        Assert.Equal(new Rectangle(0, 0, 120, 80), item.DestRect);
+                        Assert.Equal(Rgb(Color.Magenta), Middle(item));
+                    });
+                }
+                finally
+                {
+                    other.Kill();
+                }
             }
         }
 
@@ -125,7 +152,7 @@ namespace CallaFen.Tests
             }
             finally
             {
-                other.led_window.form.Dispose();
+                other.led_window.form.Close();
                 other.Dispose();
             }
         }
