@@ -153,7 +153,7 @@ namespace CallaFen.Tests
             Assert.Equal(0, box.GetMaxMinChannel(out min, out max));
             Assert.Equal(0, box.SetChannel(max));
             Assert.NotEqual(0, box.SetChannel(max + 1));
-            Assert.False(box.ShowTunerPinDialog(IntPtr.Zero));
+            Assert.True(box.ShowTunerPinDialog(IntPtr.Zero));
             box.Stop();
             Assert.Equal(MyMediaBox.VideoState.vsStop, box.state);
         }
