@@ -65,13 +65,14 @@ namespace CallaFen.Tests
             Assert.Equal(new Rectangle(main.led_window.form.PointToScreen(new Point(item.Left, item.Top)), new Size(item.Width, item.Height)), show.Bounds);
             Assert.Equal(BindItem.State.Looping, ppt.state);
 
-            double took = Until(() => Show() == null, 6);
+            // The play loop may run the next show in the same pump as this one ends.
+            double took = Until(() => show.IsDisposed, 6);
             Assert.InRange(took, 2.5, 4.5);
-            Assert.Equal(BindItem.State.Idle, ppt.state);
 
             // The play loop finds the item finished and runs the show again.
             Until(() => Show() != null, 2);
             Assert.NotNull(Show());
+            Assert.NotSame(show, Show());
             Assert.Equal(BindItem.State.Looping, ppt.state);
 
             main.led_window.Stop();
