@@ -105,9 +105,11 @@ namespace CallaFen
             UInt32 rgb = (UInt32)ColorTranslator.ToWin32(color);
             IntPtr hpen = GdiApi.CreatePen(GdiApi.PS_SOLID, 0, rgb);
             IntPtr hbr = GdiApi.CreateSolidBrush(rgb);
-            GdiApi.SelectObject(dc, hpen);
-            GdiApi.SelectObject(dc, hbr);
+            IntPtr hOldPen = GdiApi.SelectObject(dc, hpen);
+            IntPtr hOldBr = GdiApi.SelectObject(dc, hbr);
             GdiApi.DrawRectangle(dc, 0, 0, Width, Height);
+            GdiApi.SelectObject(dc, hOldBr);
+            GdiApi.SelectObject(dc, hOldPen);
             GdiApi.DeleteObject(hbr);
             GdiApi.DeleteObject(hpen);
         }
@@ -116,7 +118,7 @@ namespace CallaFen
             UInt32 rgb = (UInt32)ColorTranslator.ToWin32(color);
             if (hDC == IntPtr.Zero) return;
             IntPtr hpen = GdiApi.CreatePen(GdiApi.PS_SOLID, pen_size, rgb);
-            GdiApi.SelectObject(hDC, hpen);
+            IntPtr hOldPen = GdiApi.SelectObject(hDC, hpen);
 
             GdiApi.MoveToEx(hDC, x, y, IntPtr.Zero);
             GdiApi.LineTo(hDC, x + w, y);
@@ -124,6 +126,7 @@ namespace CallaFen
             GdiApi.LineTo(hDC, x, y + h);
             GdiApi.LineTo(hDC, x, y);
 
+            GdiApi.SelectObject(hDC, hOldPen);
             GdiApi.DeleteObject(hpen);
         }
         public void FillRect(Color color, int x, int y, int w, int h)
@@ -132,11 +135,13 @@ namespace CallaFen
             if (hDC == IntPtr.Zero) return;
             IntPtr hpen = GdiApi.CreatePen(GdiApi.PS_SOLID, 0, rgb);
             IntPtr hbr = GdiApi.CreateSolidBrush(rgb);
-            GdiApi.SelectObject(hDC, hpen);
-            GdiApi.SelectObject(hDC, hbr);
+            IntPtr hOldPen = GdiApi.SelectObject(hDC, hpen);
+            IntPtr hOldBr = GdiApi.SelectObject(hDC, hbr);
 
             // The wrapper receives the far corner rather than a size: x=10, w=5 passes 15.
             GdiApi.DrawRectangle(hDC, x, y, x + w, y + h);
+            GdiApi.SelectObject(hDC, hOldBr);
+            GdiApi.SelectObject(hDC, hOldPen);
             GdiApi.DeleteObject(hbr);
             GdiApi.DeleteObject(hpen);
         }
@@ -150,14 +155,13 @@ namespace CallaFen
             IntPtr hMemDC = GdiApi.CreateCompatibleDC(hDC);
             IntPtr hBmp = GdiApi.CreateCompatibleBitmap(hDC, Width, Height);
             IntPtr hOBmp = GdiApi.SelectObject(hMemDC, hBmp);
-            if (hOBmp != IntPtr.Zero)
-                GdiApi.DeleteObject(hOBmp);
             Clear(hMemDC, keycolor);
             GdiApi.BitBlt(hDC, 0, 0, Width, Height, hMemDC, 0, 0, 0x00660046);
             GdiApi.BitBlt(hDC, 0, 0, Width, Height, hSrc, 0, 0, 0x008800C6);
             GdiApi.BitBlt(hDC, 0, 0, Width, Height, hMemDC, 0, 0, 0x00EE0086);
+            GdiApi.SelectObject(hMemDC, hOBmp);
             GdiApi.DeleteObject(hBmp);
-            GdiApi.DeleteObject(hMemDC);
+            GdiApi.DeleteDC(hMemDC);
         }
         public void Copy(IntPtr hSrc,int dest_x,int dest_y,int w,int h)
         {
@@ -306,7 +310,7 @@ namespace CallaFen
                 cos_angle = (float)Math.Cos(ang);
                 sin_angle = (float)Math.Sin(ang);
 
-                rc = (UInt32)ColorTranslator.ToWin32(BackColor);
+                rc = (UInt32)(BackColor.ToArgb() & 0xFFFFFF);
                 p = new PointF[4];
                 p[0] = new PointF(-0.5f, -0.5f);
                 p[1] = new PointF((float)Width - 0.5f, -0.5f);
@@ -345,6 +349,7 @@ namespace CallaFen
 
             IntPtr hMemDC = IntPtr.Zero;
             IntPtr hBmp = IntPtr.Zero;
+            IntPtr hOldBmp = IntPtr.Zero;
             GdiApi.BITMAPINFOHEADER bif;
             bif.biWidth = newWidth;
             bif.biHeight = -newHeight;
@@ -367,9 +372,7 @@ namespace CallaFen
                 void** bits = &DstImagePtr;
                 hBmp = GdiApi.CreateDIBSection(hMemDC, ref bif, GdiApi.DIB_RGB_COLORS, (IntPtr)bits, IntPtr.Zero, 0);
 
-                IntPtr hOldBmp = GdiApi.SelectObject(hMemDC, hBmp);
-                if (hOldBmp != IntPtr.Zero)
-                    GdiApi.DeleteObject(hOldBmp);
+                hOldBmp = GdiApi.SelectObject(hMemDC, hBmp);
                  
                 long nWidthBytes;
                 UInt32* wdp;
@@ -405,9 +408,7 @@ namespace CallaFen
             {
                 // This runs even if sampling throws, so the scratch DC and section are always
                 // released.
-                IntPtr hOldBmp = GdiApi.SelectObject(hMemDC, IntPtr.Zero);
-                if (hOldBmp != IntPtr.Zero)
-                    GdiApi.DeleteObject(hOldBmp);
+                GdiApi.SelectObject(hMemDC, hOldBmp);
                 GdiApi.DeleteObject(hBmp);
                 GdiApi.DeleteDC(hMemDC);
                 DstImagePtr = null;
@@ -466,10 +467,9 @@ namespace CallaFen
         public void DrawTransparent(IntPtr hDest, int dest_x, int dest_y, int x, int y,Color keycolor)
         {
             if (hDC == IntPtr.Zero) return;
-            // The source rectangle is always the full bitmap, while the destination shrinks by x
-            // and y. Nonzero x or y therefore scales the image down. Pixels matching keycolor are
-            // not drawn.
-            GdiApi.TransparentBlt(hDest, dest_x, dest_y, Width - x, Height - y, hDC, x, y, Width, Height, (uint)ColorTranslator.ToWin32(keycolor));
+            // Copies from source offset x, y to the bitmap's edge, like Draw. Pixels matching
+            // keycolor are not drawn.
+            GdiApi.TransparentBlt(hDest, dest_x, dest_y, Width - x, Height - y, hDC, x, y, Width - x, Height - y, (uint)ColorTranslator.ToWin32(keycolor));
         }
         public void GdiExcludeClipRect(int x, int y, int w, int h)
         {
@@ -489,15 +489,13 @@ namespace CallaFen
         {
             if (hDC != IntPtr.Zero)
             {
-                IntPtr hOldBmp = GdiApi.SelectObject(hDC, IntPtr.Zero);
-                if (hOldBmp != IntPtr.Zero)
-                    GdiApi.DeleteObject(hOldBmp);
+                // Deleting the DC takes the section out of it, so the section can be deleted after.
+                GdiApi.DeleteDC(hDC);
 
                 if (hBmp != IntPtr.Zero)
                     GdiApi.DeleteObject(hBmp);
                 if (bmp_data != null)
                     bmp_data = null;
-                GdiApi.DeleteObject(hDC);
                 hDC = IntPtr.Zero;
             }
 
@@ -968,7 +966,7 @@ namespace CallaFen
                 {
                     lSend = msWait - lSend;
 
-                    while (DateTime.Now.Subtract(swBusy).Milliseconds < lSend)
+                    while (DateTime.Now.Subtract(swBusy).TotalMilliseconds < lSend)
                         System.Windows.Forms.Application.DoEvents();
                 }
 			}

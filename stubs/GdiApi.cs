@@ -50,6 +50,12 @@ namespace CallaFen
             public IntPtr Handle;
         }
 
+        // What a new memory DC holds, as in Windows: a black pen, a white brush and the default bitmap (here
+        // no pixels: drawing into it goes nowhere). Stock objects: DeleteObject leaves them.
+        static readonly GdiPen stockPen = new GdiPen { Color = Color.Black, Width = 1 };
+        static readonly GdiBrush stockBrush = new GdiBrush { Color = Color.White };
+        static readonly GdiObject stockBitmap = new GdiObject();
+
         class DibBitmap : GdiObject
         {
             public Bitmap Image;
@@ -96,6 +102,13 @@ namespace CallaFen
         static long nextHandle = 0x40000000;
         static readonly FieldInfo nativeObject = typeof(Image).GetField("nativeObject", BindingFlags.NonPublic | BindingFlags.Instance);
         static int imageOffset = -1;
+
+        static GdiApi()
+        {
+            Add(stockPen, IntPtr.Zero);
+            Add(stockBrush, IntPtr.Zero);
+            Add(stockBitmap, IntPtr.Zero);
+        }
 
         /// <summary>
         /// Where GpGraphics keeps its image pointer (the type follows 8 bytes later, the X display and
@@ -163,12 +176,12 @@ namespace CallaFen
             IntPtr block = Marshal.AllocHGlobal(size);
             Marshal.Copy(new byte[size], 0, block, size);
             Marshal.WriteInt32(block, ImageOffset + 8, GtMemoryBitmap);
-            return Add(new MemoryDc(), block);
+            return Add(new MemoryDc { Pen = stockPen, Brush = stockBrush }, block);
         }
 
         public static bool DeleteDC(IntPtr hdc)
         {
-            return DeleteObject(hdc);
+            return Find(hdc) is MemoryDc && Free(hdc);
         }
 
         /// <summary>Only 32-bit BI_RGB sections are made; the rows are always top-down.</summary>
@@ -211,7 +224,8 @@ namespace CallaFen
         }
 
         /// <summary>
-        /// Returns the object of the same kind that was selected before. IntPtr.Zero deselects the bitmap.
+        /// Returns the object of the same kind that was selected before; IntPtr.Zero, or a bitmap selected in
+        /// another DC, is not selected and gives IntPtr.Zero.
         /// </summary>
         public static IntPtr SelectObject(IntPtr hdc, IntPtr h)
         {
@@ -232,12 +246,12 @@ namespace CallaFen
                     old = dc.Brush;
                     dc.Brush = (GdiBrush)o;
                 }
-                else if (h == IntPtr.Zero || o is DibBitmap)
+                else if (o == stockBitmap || o is DibBitmap)
                 {
                     DibBitmap b = o as DibBitmap;
                     if (b != null && b.SelectedIn != null && b.SelectedIn != dc)
                         return IntPtr.Zero;
-                    old = dc.Bitmap;
+                    old = dc.Bitmap ?? stockBitmap;
                     if (dc.Bitmap != null)
                         dc.Bitmap.SelectedIn = null;
                     SetBitmap(dc, b);
@@ -257,10 +271,26 @@ namespace CallaFen
         }
 
         /// <summary>
-        /// Frees any object made here, DCs included. A bitmap still selected is first taken out of its DC.
-        /// Handles not made here (a window, one already deleted) are left alone.
+        /// As in Windows, a pen, brush or bitmap still selected into a DC, a stock object, a DC and a handle not
+        /// made here (a window, one already deleted) are left alone and give false.
         /// </summary>
         public static bool DeleteObject(IntPtr hObject)
+        {
+            lock (sync)
+            {
+                GdiObject o = Find(hObject);
+                if (o == null || o == stockPen || o == stockBrush || o == stockBitmap || o is MemoryDc || o is WindowDc
+                    || o is DibBitmap && ((DibBitmap)o).SelectedIn != null)
+                    return false;
+                foreach (GdiObject d in objects.Values)
+                    if (d is MemoryDc && (((MemoryDc)d).Pen == o || ((MemoryDc)d).Brush == o))
+                        return false;
+            }
+            return Free(hObject);
+        }
+
+        /// <summary>Frees any object made here, DCs included; a DC's bitmap is taken out of it.</summary>
+        static bool Free(IntPtr hObject)
         {
             GdiObject o = Remove(hObject);
             if (o == null)
@@ -268,11 +298,6 @@ namespace CallaFen
             DibBitmap b = o as DibBitmap;
             if (b != null)
             {
-                lock (sync)
-                {
-                    if (b.SelectedIn != null)
-                        SetBitmap(b.SelectedIn, null);
-                }
                 b.Image.Dispose();
                 Marshal.FreeHGlobal(b.Bits);
             }
@@ -324,7 +349,7 @@ namespace CallaFen
                         old = (WindowDc)o;
             }
             if (old != null)
-                DeleteObject(old.Handle);
+                Free(old.Handle);
             WindowDc dc = new WindowDc();
             dc.Hwnd = hWnd;
             dc.Graphics = Graphics.FromHwnd(hWnd);
@@ -335,7 +360,7 @@ namespace CallaFen
 
         public static int ReleaseDC(IntPtr hWnd, IntPtr hDC)
         {
-            return Find(hDC) is WindowDc && DeleteObject(hDC) ? 1 : 0;
+            return Find(hDC) is WindowDc && Free(hDC) ? 1 : 0;
         }
 
         public static int SetStretchBltMode(IntPtr hdc, int mode)

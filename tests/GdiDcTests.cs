@@ -1,6 +1,8 @@
 using System;
+using System.Collections;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -56,6 +58,27 @@ namespace CallaFen.Tests
         }
 
         [Fact]
+        public void DrawingAndDisposeFreeEveryGdiObjectMade()
+        {
+            Func<int> live = () => ((ICollection)typeof(GdiApi).GetField("objects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Count;
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            int before = live();
+            GDIDC dc = Frame(20, 20, Color.Black);
+            dc.DrawRect(Color.Red, 1, 2, 2, 5, 5);
+            dc.rotate(90);
+            using (Bitmap src = new Bitmap(20, 20))
+            using (Graphics g = Graphics.FromImage(src))
+            {
+                IntPtr h = g.GetHdc();
+                dc.MaskCopy(h, Color.Red);
+                g.ReleaseHdc(h);
+            }
+            dc.Dispose();
+            Assert.Equal(before, live());
+        }
+
+        [Fact]
         public unsafe void GraphicsFromHdcDrawsIntoTheFramesPixels()
         {
             GDIDC dc = Frame(30, 30, Color.Black);
@@ -78,6 +101,15 @@ namespace CallaFen.Tests
                 Assert.Equal(0xFFFFFF, Rgb(b, 1, 15));
                 Assert.Equal(0, Rgb(b, 5, 15));
             }
+            // Turned 45 degrees, the corners lie outside the picture and get the background colour.
+            using (Bitmap b = new Bitmap(20, 20))
+            using (Graphics g = Graphics.FromImage(b))
+            {
+                IntPtr h = g.GetHdc();
+                dc.Draw2(h, 45, Color.Red);
+                g.ReleaseHdc(h);
+                Assert.Equal(0xFF0000, Rgb(b, 0, 0));
+            }
         }
 
         [Fact]
@@ -94,6 +126,14 @@ namespace CallaFen.Tests
                 g.ReleaseHdc(h);
                 Assert.Equal(0x0000FF, Rgb(dst, 0, 0));
                 Assert.Equal(0xFF0000, Rgb(dst, 3, 3));
+                // From offset 2, 2 the picture is copied unscaled: source 8, 8 lands on 6, 6.
+                dc.FillRect(Color.Red, 6, 6, 3, 3);
+                g.Clear(Color.Blue);
+                h = g.GetHdc();
+                dc.DrawTransparent(h, 0, 0, 2, 2, Color.Lime);
+                g.ReleaseHdc(h);
+                Assert.Equal(0xFF0000, Rgb(dst, 6, 6));
+                Assert.Equal(0x0000FF, Rgb(dst, 3, 3));
             }
 
             GDIDC m = Frame(10, 10, Color.FromArgb(0x12, 0x34, 0x56));

@@ -225,6 +225,12 @@ namespace CallaFen.Tests
                 for (int i = 0; i < 256; i++)
                     Assert.Equal(Colour.ToArgb(), Color.FromArgb(d[23 + i * 4], d[22 + i * 4], d[21 + i * 4]).ToArgb());
             }
+            // A stay of a second or more is waited out, and the call returns.
+            Stopwatch sw = Stopwatch.StartNew();
+            Thread send = new Thread(() => form.gdi_dc.Send(main.net, (ushort)10, 1200)) { IsBackground = true };
+            send.Start();
+            Assert.True(send.Join(5000));
+            Assert.InRange(sw.ElapsedMilliseconds, 1200, 3000);
         }
 
         [Fact]
