@@ -64,7 +64,7 @@ namespace CallaFen {
 		/// the right edge: 100 px over 3 items gives widths of 33 and a 1 px strip.
 		/// </summary>
 		private void 水平平铺Menu_Click(object sender, EventArgs e) {
-			if (page != null) {
+			if (page != null && page.Items.Count > 0) {
 				int width = this.Width / page.Items.Count;
 				int nJ = 0;
 				foreach (PlayItem item in page.Items) {
@@ -80,7 +80,7 @@ namespace CallaFen {
 		}
 
 		private void 垂直平铺Menu_Click(object sender, EventArgs e) {
-			if (page != null) {
+			if (page != null && page.Items.Count > 0) {
 				int height = this.Height / page.Items.Count;
 				int nJ = 0;
 				foreach (PlayItem item in page.Items) {

@@ -940,8 +940,10 @@ namespace CallaFen {
 				nB = 1;
 			}
 			if (nB > 0) {
-				g.DrawRectangle(new Pen(item.BorderColor, (float)nB),
+				Pen pen = new Pen(item.BorderColor, (float)nB);
+				g.DrawRectangle(pen,
 					new Rectangle(item.Left, item.Top, item.Width - 1, item.Height - 1));
+				pen.Dispose();
 			}
 			if (! Playing && _select == item) {
 				if (this.BackColor.R + this.BackColor.G + this.BackColor.B >= 384) {
@@ -1147,7 +1149,7 @@ namespace CallaFen {
 		}
 		public void ShowLedName(Graphics g) {
 			// The name is drawn at all four corners and the centre, placed from its measured size.
-			Font myFont = new Font("Arail", 9);
+			Font myFont = new Font("Arial", 9);
 			Brush myBrush = new SolidBrush(Color.Lime);
 			SizeF sf = g.MeasureString(led_window.Name, myFont);
 			int nW = (int)(sf.Width);
@@ -1157,21 +1159,24 @@ namespace CallaFen {
 			g.DrawString(led_window.Name, myFont, myBrush, 0, this.Height - nH);
 			g.DrawString(led_window.Name, myFont, myBrush, this.Width - nW, this.Height - nH);
 			g.DrawString(led_window.Name, myFont, myBrush, (this.Width - nW) / 2, (this.Height - nH) / 2);
+			myBrush.Dispose();
+			myFont.Dispose();
 		}
 		private void PlayForm_Paint(object sender, System.Windows.Forms.PaintEventArgs e) {
 			if (! Playing || iDegree == 0) {
 				if (bmpTexture != null && MainForm.lspcfg.ShowBackImg) {
 					TextureBrush tb = new TextureBrush(this.bmpTexture);
 					e.Graphics.FillRectangle(tb, new Rectangle(0, 0, this.Width, this.Height));
+					tb.Dispose();
 		
 					ShowLedName(e.Graphics);
 				}
-				// While bClearScreen is set, the stored frame is not drawn over the background.
+				// The paint after ClearScreen leaves the stored frame out; the next ones draw it again.
 				if (!bClearScreen) {
 					gdi_dc.Draw(e.Graphics.GetHdc(), 0, 0, 0, 0);
-					bClearScreen = false;
 					e.Graphics.ReleaseHdc();
 				}
+				bClearScreen = false;
 			}
 			else if (!gdi_dc.bIsBusy) {
 				gdi_dc.Draw2(e.Graphics.GetHdc(), iDegree, Color.Black);

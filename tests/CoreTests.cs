@@ -85,12 +85,24 @@ namespace CallaFen.Tests
                 Assert.Equal(new Rectangle(0, 42 * i, 256, 42), new Rectangle(Item(i).Left, Item(i).Top, Item(i).Width, Item(i).Height));
                 Assert.True(Lit(frame, new Rectangle(2, 42 * i + 2, 250, 38)) > 10, "item " + i + " has no text in the frame");
             }
+            // One paint leaves the frame out after ClearScreen; the next shows it (the first item's outline) again.
+            Form.ClearScreen();
+            Form.Refresh();
+            Pump(100);
+            using (Bitmap b = new Bitmap(1, 1))
+            {
+                using (Graphics g = Graphics.FromImage(b))
+                    g.CopyFromScreen(Form.Left, Form.Top, 0, 0, new Size(1, 1));
+                Assert.Equal(Color.Red.ToArgb(), b.GetPixel(0, 0).ToArgb());
+            }
 
             // Where no item covers the LED, the texture shows with the LED's name at the corners and the centre.
             Form.page.Items.Clear();
             frame = Frame();
             foreach (Point p in new[] { new Point(0, 0), new Point(216, 0), new Point(0, 108), new Point(216, 108), new Point(108, 54) })
                 Assert.True(Lit(frame, new Rectangle(p, new Size(40, 20))) > 10, "no name at " + p);
+            Menu("水平平铺Menu");
+            Menu("垂直平铺Menu");
         }
 
         [Fact]
