@@ -243,10 +243,10 @@ namespace CallaFen
 				}
 			}
 
-			// Returns here with g still undisposed and _text_bmp untouched when no character was
-			// measured.
+			// Returns here with _text_bmp untouched when no character was measured.
 			if (_buf_width == 0)
 			{
+				g.Dispose();
 				return;
 			}
 
@@ -305,21 +305,24 @@ namespace CallaFen
 					float top = (Height - SelectionFont.Height) / 2f;
 					if (!bOutLine)
 					{
-						g.DrawString(
-							Text.Substring(si.index, si.length),
-							SelectionFont,
-							new SolidBrush(SelectionColor),
-							offset + si.offset, top);
+						using (SolidBrush brush = new SolidBrush(SelectionColor))
+							g.DrawString(
+								Text.Substring(si.index, si.length),
+								SelectionFont,
+								brush,
+								offset + si.offset, top);
 					}
 					else
 					{
 						GraphicsPath gp = new GraphicsPath();
 						gp.AddString(
 							Text.Substring(si.index, si.length),
-							SelectionFont.FontFamily, (int)SelectionFont.Style, (float)Height,
+							SelectionFont.FontFamily, (int)SelectionFont.Style, SelectionFont.SizeInPoints * g.DpiY / 72,
 							new Point((int)(offset + si.offset), (int)top),
 							null);
-						g.DrawPath(new Pen(SelectionColor, 1), gp);
+						using (Pen pen = new Pen(SelectionColor, 1))
+							g.DrawPath(pen, gp);
+						gp.Dispose();
 					}
 				}
 				g.Dispose();
@@ -350,22 +353,25 @@ namespace CallaFen
 						float top = (Height - SelectionFont.Height) / 2f;
 						if (!bOutLine)
 						{
-							g.DrawString(
-								Text.Substring(si.index, si.length),
-								SelectionFont,
-								new SolidBrush(SelectionColor),
-								new PointF(offset + si.offset, top),
-								sf);
+							using (SolidBrush brush = new SolidBrush(SelectionColor))
+								g.DrawString(
+									Text.Substring(si.index, si.length),
+									SelectionFont,
+									brush,
+									new PointF(offset + si.offset, top),
+									sf);
 						}
 						else
 						{
 							GraphicsPath gp = new GraphicsPath();
 							gp.AddString(
 								Text.Substring(si.index, si.length),
-								SelectionFont.FontFamily, (int)SelectionFont.Style, (float)Height,
+								SelectionFont.FontFamily, (int)SelectionFont.Style, SelectionFont.SizeInPoints * g.DpiY / 72,
 								new Point((int)(offset + si.offset), (int)top),
 								sf);
-							g.DrawPath(new Pen(SelectionColor, 1), gp);
+							using (Pen pen = new Pen(SelectionColor, 1))
+								g.DrawPath(pen, gp);
+							gp.Dispose();
 						}
 					}
 					offset += _buf_width;
@@ -451,6 +457,9 @@ namespace CallaFen
 
 			// free memory for lParam
 			Marshal.FreeCoTaskMem(lParam);
+
+			// release the cached formatting data
+			WinApi.SendMessageA(Handle, WinApi.EM_FORMATRANGE, IntPtr.Zero, IntPtr.Zero);
 		}
 
 		/// <summary>
@@ -477,7 +486,7 @@ namespace CallaFen
 				else
 					return true;
 				// _buf_width 是循环显示一遍的距离
-				if (_page_start > _buf_width)
+				if (_page_start >= _buf_width)
 				{
 					return true;
 				}

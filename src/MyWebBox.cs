@@ -41,10 +41,10 @@ namespace CallaFen
                 WinApi.SendMessageA(Handle, 0x0317, dc.hDC, (IntPtr)20);
 			}
 			
-			// Without Inverse, the page height is not measured here, so NextPage keeps the last
-			// measured value.
+			// Without Inverse, NextPage scrolls by a whole screen height.
 			if (!Inverse)
 			{
+				_page_height = dc.Height;
 				return;
 			}
 

@@ -154,8 +154,9 @@ namespace CallaFen
                 {
                     // Presentations is 1-based and is closed from the end so that the indexes left
                     // are still valid.
+                    // One that fails to close does not keep PowerPoint from quitting.
                     for (int i = app.Presentations.Count; i >= 1; --i)
-                        app.Presentations[i].Close();
+                        try { app.Presentations[i].Close(); } catch { }
 
                     app.Quit();
                 }

@@ -124,7 +124,8 @@ namespace CallaFen
                 _TextFont = value;
                 if (text_box != null)
                 {
-                    text_box.Font = GetFont(_TextFont);
+                    if (Path.GetExtension(FileName).ToLower() != ".rtf")//非RTF格式
+                        text_box.Font = GetFont(_TextFont);
 					TextColor = GetFontColor(_TextFont);
                     
                     //保存点击字体

@@ -68,12 +68,15 @@ namespace CallaFen.Tests
         }
 
         [Fact]
-        public void RtfKeepsItsOwnColours()
+        public void RtfKeepsItsOwnColoursAndFonts()
         {
-            Run(File(".rtf", @"{\rtf1{\colortbl;\red255\green0\blue0;\red0\green255\blue0;}\cf1 red \cf2 green\par}"), item => {
-                ((TextFileItem)item.Item).TextColor = Color.Blue;
+            Run(File(".rtf", @"{\rtf1{\colortbl;\red255\green0\blue0;\red0\green255\blue0;}\fs16\cf1 red \fs40\cf2 green\par}"), item => {
+                TextFileItem f = (TextFileItem)item.Item;
+                f.TextColor = Color.Blue;
                 int[] p = Pixels(item.dc);
                 Assert.True(p.Contains(0xFF0000) && p.Contains(0x00FF00) && !p.Contains(0x0000FF));
+                f.TextFont = "DejaVu Sans,20,Bold,#0000FF";
+                Assert.Equal(p, Pixels(item.dc));
             });
         }
 
@@ -106,6 +109,18 @@ namespace CallaFen.Tests
         }
 
         [Fact]
+        public void NoBlankPageBeforeTheTextStartsAgain()
+        {
+            Run(Words, item => {
+                for (MyTextBox box = (MyTextBox)item.Ctrl; !box.NextPage(); )
+                {
+                    item.SaveImage();
+                    Assert.True(Lit(Pixels(item.dc), item.Width, 0, item.Width));
+                }
+            });
+        }
+
+        [Fact]
         public void SeamlessTextJoinsTheHeadToTheTail()
         {
             Run("seamless:" + Words.Substring(0, 40), item => {
@@ -128,14 +143,15 @@ namespace CallaFen.Tests
         }
 
         [Fact]
-        public void OutlineDrawsTheTextAsTallAsTheItem()
+        public void OutlineDrawsTheTextAtItsFontSize()
         {
             Run("Hello", item => {
+                int w = item.Width;
+                Func<int> rows = () => { int[] p = Pixels(item.dc); return Enumerable.Range(0, item.Height).Count(y => Enumerable.Range(0, w).Any(x => p[y * w + x] != 0)); };
+                int plain = rows();
                 ((TextItemItem)item.Item).Outline = true;
                 item.Load();
-                int[] p = Pixels(item.dc);
-                int w = item.Width, rows = Enumerable.Range(0, item.Height).Count(y => Enumerable.Range(0, w).Any(x => p[y * w + x] != 0));
-                Assert.True(rows > item.Height / 3, rows + " rows");
+                Assert.InRange(rows(), plain - 2, plain + 2);
             });
         }
 
