@@ -686,13 +686,16 @@ namespace CallaFen
                 media_event_ex = graph_builder as IMediaEventEx;
                 media_event_ex.SetNotifyWindow(Handle, WM_GRAPHNOTIFY, new IntPtr(0));
                 media_control.Run();
-
+                bStop = false;
             }
             catch (Exception ex)
             {
                 if (videoObj != null)
                     Marshal.ReleaseComObject(videoObj);
                 videoObj = null;
+                // The caller sees bStop set, as after Load(string); the half-built graph is released.
+                Close();
+                bStop = true;
             }
         }
 

@@ -159,11 +159,14 @@ namespace CallaFen.Tests
         }
 
         [Fact]
-        public void DvdNavigatorPlaysThroughTheDecoder()
+        public void DvdNavigatorPlaysThroughTheDecoderAndPausesAfterAStop()
         {
             MyMediaBox box = new MyMediaBox();
+            box.Stop();
             box.LoadDVD();
             Assert.Equal(MyMediaBox.VideoState.vsPlay, box.state);
+            box.Pause();
+            Assert.Equal(MyMediaBox.VideoState.vsPause, box.state);
             box.Stop();
         }
     }
