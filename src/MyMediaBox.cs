@@ -445,20 +445,20 @@ namespace CallaFen
             {
                 GetCrossbarInPin(xbar);
                 int iVIn, iOut;
-                int iAIn = -1;
+                int iAIn = -1, hrA;
 
                 hr = FindCrossbarPin(xbar, PhysicalConnectorType.Video_Tuner, PinDirection.Input, out iVIn);
                 // With a tuner present, tuner audio is routed to the audio decoder as well as
-                // tuner video to the video decoder; otherwise composite video is used and audio
-                // routing is left alone.
+                // tuner video to the video decoder (the video whether or not the audio routes);
+                // otherwise composite video is used and audio routing is left alone.
                 if (hr == 0)//视频输入连接TUNER
                 {
                     //音频输出连接Decordder
-                    hr = FindCrossbarPin(xbar, PhysicalConnectorType.Audio_AudioDecoder, PinDirection.Output, out iOut);
-                    if (hr == 0)//音频输入连接Tuner
-                        hr = FindCrossbarPin(xbar, PhysicalConnectorType.Audio_Tuner, PinDirection.Input, out iAIn);
-                    if (hr == 0)
-                        hr = xbar.Route(iOut, iAIn);
+                    hrA = FindCrossbarPin(xbar, PhysicalConnectorType.Audio_AudioDecoder, PinDirection.Output, out iOut);
+                    if (hrA == 0)//音频输入连接Tuner
+                        hrA = FindCrossbarPin(xbar, PhysicalConnectorType.Audio_Tuner, PinDirection.Input, out iAIn);
+                    if (hrA == 0)
+                        hrA = xbar.Route(iOut, iAIn);
                 }
                 else//直接用复合输入
                 {
