@@ -725,6 +725,10 @@ namespace CallaFen
                     isVideoFile = true;
                     // 清零循环,否则设置播放位置出问题
                     nloop = loop;
+                    // The last file's whole length (startpos 0, endpos = its videolen) is no set
+                    // range: this file's whole length is taken below.
+                    if (startpos == 0 && endpos == videolen)
+                        endpos = 0;
                     AMSeekingSeekingCapabilities pCapabilities;
                     media_seeking.GetCapabilities(out pCapabilities);
                     int hausduration = media_seeking.IsFormatSupported(TimeFormat.MediaTime);

@@ -131,6 +131,19 @@ namespace CallaFen.Tests
         }
 
         [Fact]
+        public void NextFileOfAnotherLengthPlaysWhole()
+        {
+            MyMediaBox box = new MyMediaBox();
+            box.Load(Wav("short.wav", 1));
+            box.Stop();
+            box.Load(Wav("long.wav", 2));
+            Assert.Equal(2 * Second, box.endpos);
+            box.Play();
+            Assert.False(PumpUntil(() => box.isLoop, 1500));
+            box.Stop();
+        }
+
+        [Fact]
         public void CaptureDeviceListsCrossbarInputsAndTunerVideoTakesTunerAudio()
         {
             Assert.Single(MyMediaBox.GetCaptureDevice());
