@@ -838,6 +838,8 @@ namespace CallaFen
                 {
                     IntPtr param1, param2;
                     media_event_ex.GetEvent(out evCode, out param1, out param2, 0);
+                    // No event handled below reads its parameters as memory, so they are freed at once.
+                    media_event_ex.FreeEventParams(evCode, param1, param2);
                     //播放完毕
                     if (evCode == EventCode.Complete || evCode == EventCode.DvdDiscEjected || evCode == EventCode.DvdError)
                     {

@@ -387,6 +387,12 @@ namespace DirectShowLib
             return 0;
         }
 
+        /// <summary>GetEvent gives no parameter that holds memory here, so there is nothing to free.</summary>
+        public int FreeEventParams(EventCode lEvCode, IntPtr lParam1, IntPtr lParam2)
+        {
+            return 0;
+        }
+
         public int SetNotifyWindow(IntPtr hwnd, int lMsg, IntPtr lInstanceData)
         {
             notifyCtl = hwnd == IntPtr.Zero ? null : Control.FromHandle(hwnd);

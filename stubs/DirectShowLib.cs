@@ -146,6 +146,7 @@ namespace DirectShowLib
     {
         int GetEvent(out EventCode lEventCode, out IntPtr lParam1, out IntPtr lParam2, int msTimeout);
         int SetNotifyWindow(IntPtr hwnd, int lMsg, IntPtr lInstanceData);
+        int FreeEventParams(EventCode lEvCode, IntPtr lParam1, IntPtr lParam2);
     }
     public interface IMediaSeeking
     {
