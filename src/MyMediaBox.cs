@@ -445,20 +445,20 @@ namespace CallaFen
             {
                 GetCrossbarInPin(xbar);
                 int iVIn, iOut;
-                int iAIn = -1;
+                int iAIn = -1, hrA;
 
                 hr = FindCrossbarPin(xbar, PhysicalConnectorType.Video_Tuner, PinDirection.Input, out iVIn);
                 // With a tuner present, tuner audio is routed to the audio decoder as well as
-                // tuner video to the video decoder; otherwise composite video is used and audio
-                // routing is left alone.
+                // tuner video to the video decoder (the video whether or not the audio routes);
+                // otherwise composite video is used and audio routing is left alone.
                 if (hr == 0)//视频输入连接TUNER
                 {
                     //音频输出连接Decordder
-                    hr = FindCrossbarPin(xbar, PhysicalConnectorType.Audio_AudioDecoder, PinDirection.Output, out iOut);
-                    if (hr == 0)//音频输入连接Tuner
-                        hr = FindCrossbarPin(xbar, PhysicalConnectorType.Audio_Tuner, PinDirection.Input, out iAIn);
-                    if (hr == 0)
-                        hr = xbar.Route(iOut, iAIn);
+                    hrA = FindCrossbarPin(xbar, PhysicalConnectorType.Audio_AudioDecoder, PinDirection.Output, out iOut);
+                    if (hrA == 0)//音频输入连接Tuner
+                        hrA = FindCrossbarPin(xbar, PhysicalConnectorType.Audio_Tuner, PinDirection.Input, out iAIn);
+                    if (hrA == 0)
+                        hrA = xbar.Route(iOut, iAIn);
                 }
                 else//直接用复合输入
                 {
@@ -686,13 +686,16 @@ namespace CallaFen
                 media_event_ex = graph_builder as IMediaEventEx;
                 media_event_ex.SetNotifyWindow(Handle, WM_GRAPHNOTIFY, new IntPtr(0));
                 media_control.Run();
-
+                bStop = false;
             }
             catch (Exception ex)
             {
                 if (videoObj != null)
                     Marshal.ReleaseComObject(videoObj);
                 videoObj = null;
+                // The caller sees bStop set, as after Load(string); the half-built graph is released.
+                Close();
+                bStop = true;
             }
         }
 
@@ -722,6 +725,10 @@ namespace CallaFen
                     isVideoFile = true;
                     // 清零循环,否则设置播放位置出问题
                     nloop = loop;
+                    // The last file's whole length (startpos 0, endpos = its videolen) is no set
+                    // range: this file's whole length is taken below.
+                    if (startpos == 0 && endpos == videolen)
+                        endpos = 0;
                     AMSeekingSeekingCapabilities pCapabilities;
                     media_seeking.GetCapabilities(out pCapabilities);
                     int hausduration = media_seeking.IsFormatSupported(TimeFormat.MediaTime);
@@ -831,6 +838,8 @@ namespace CallaFen
                 {
                     IntPtr param1, param2;
                     media_event_ex.GetEvent(out evCode, out param1, out param2, 0);
+                    // No event handled below reads its parameters as memory, so they are freed at once.
+                    media_event_ex.FreeEventParams(evCode, param1, param2);
                     //播放完毕
                     if (evCode == EventCode.Complete || evCode == EventCode.DvdDiscEjected || evCode == EventCode.DvdError)
                     {
