@@ -9,7 +9,7 @@ namespace CallaFen {
 	public partial class PlayForm : System.Windows.Forms.Form, System.Windows.Forms.IMessageFilter {
 		private System.ComponentModel.IContainer components;
 		private System.Windows.Forms.ContextMenuStrip ControlMenu;
-		private System.Windows.Forms.ToolStripMenuItem wwwToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem 位置ToolStripMenuItem;
 		private System.Windows.Forms.ToolStripMenuItem 大小Menu;
 		private System.Windows.Forms.ToolStripMenuItem 全屏Menu;
 		private System.Windows.Forms.ToolStripSeparator toolStripMenuItem1;
@@ -80,7 +80,7 @@ namespace CallaFen {
 			this.components = new System.ComponentModel.Container();
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(PlayForm));
 			this.ControlMenu = new System.Windows.Forms.ContextMenuStrip(this.components);
-			this.wwwToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.位置ToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.置于顶层ToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.上浮一层ToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.下沉一层ToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
@@ -119,17 +119,17 @@ namespace CallaFen {
 			this.ControlMenu.BackgroundImage = null;
 			this.ControlMenu.Font = null;
 			this.ControlMenu.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
-            this.wwwToolStripMenuItem,
+            this.位置ToolStripMenuItem,
             this.大小Menu});
 			this.ControlMenu.Name = "ControlMenu";
 			// 
-			// wwwToolStripMenuItem
+			// 位置ToolStripMenuItem
 			// 
-			this.wwwToolStripMenuItem.AccessibleDescription = null;
-			this.wwwToolStripMenuItem.AccessibleName = null;
-			resources.ApplyResources(this.wwwToolStripMenuItem, "wwwToolStripMenuItem");
-			this.wwwToolStripMenuItem.BackgroundImage = null;
-			this.wwwToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+			this.位置ToolStripMenuItem.AccessibleDescription = null;
+			this.位置ToolStripMenuItem.AccessibleName = null;
+			resources.ApplyResources(this.位置ToolStripMenuItem, "位置ToolStripMenuItem");
+			this.位置ToolStripMenuItem.BackgroundImage = null;
+			this.位置ToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.置于顶层ToolStripMenuItem,
             this.上浮一层ToolStripMenuItem,
             this.下沉一层ToolStripMenuItem,
@@ -145,8 +145,8 @@ namespace CallaFen {
             this.toolStripMenuItem5,
             this.水平平铺Menu,
             this.垂直平铺Menu});
-			this.wwwToolStripMenuItem.Name = "wwwToolStripMenuItem";
-			this.wwwToolStripMenuItem.ShortcutKeyDisplayString = null;
+			this.位置ToolStripMenuItem.Name = "位置ToolStripMenuItem";
+			this.位置ToolStripMenuItem.ShortcutKeyDisplayString = null;
 			// 
 			// 置于顶层ToolStripMenuItem
 			// 
