@@ -156,9 +156,9 @@ namespace CallaFen
             IntPtr hBmp = GdiApi.CreateCompatibleBitmap(hDC, Width, Height);
             IntPtr hOBmp = GdiApi.SelectObject(hMemDC, hBmp);
             Clear(hMemDC, keycolor);
-            GdiApi.BitBlt(hDC, 0, 0, Width, Height, hMemDC, 0, 0, 0x00660046);
-            GdiApi.BitBlt(hDC, 0, 0, Width, Height, hSrc, 0, 0, 0x008800C6);
-            GdiApi.BitBlt(hDC, 0, 0, Width, Height, hMemDC, 0, 0, 0x00EE0086);
+            GdiApi.BitBlt(hDC, 0, 0, Width, Height, hMemDC, 0, 0, GdiApi.SRCINVERT);
+            GdiApi.BitBlt(hDC, 0, 0, Width, Height, hSrc, 0, 0, GdiApi.SRCAND);
+            GdiApi.BitBlt(hDC, 0, 0, Width, Height, hMemDC, 0, 0, GdiApi.SRCPAINT);
             GdiApi.SelectObject(hMemDC, hOBmp);
             GdiApi.DeleteObject(hBmp);
             GdiApi.DeleteDC(hMemDC);

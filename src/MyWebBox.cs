@@ -38,7 +38,8 @@ namespace CallaFen
 			if (bDocOk)
             {
                 // WM_PRINT
-                WinApi.SendMessageA(Handle, 0x0317, dc.hDC, (IntPtr)20);
+                WinApi.SendMessageA(Handle, WinApi.WM_PRINT, dc.hDC, new IntPtr((int)WinApi.ControlDrawFlags.PRF_CHILDREN
+                    | (int)WinApi.ControlDrawFlags.PRF_CLIENT));
 			}
 			
 			// Without Inverse, NextPage scrolls by a whole screen height.

@@ -243,7 +243,7 @@ namespace CallaFen
             {
                 WinApi.SetWindowPos(playform.Handle, hWnd,
                     playform.Left, playform.Top,
-                    playform.Width, playform.Height, 515u); // SWP_NOSIZE | SWP_NOMOVE | SWP_NOOWNERZORDER
+                    playform.Width, playform.Height, WinApi.SWP_NOSIZE | WinApi.SWP_NOMOVE | WinApi.SWP_NOOWNERZORDER);
             }
         }
 
@@ -257,7 +257,7 @@ namespace CallaFen
 
                 // 将ppt窗口磨到前台，会影响提示框的显示
                 WinApi.SetWindowPos((IntPtr)Wn.HWND, -1,
-                    left, top, width, height, 65u); // SWP_SHOWWINDOW | SWP_NOSIZE
+                    left, top, width, height, WinApi.SWP_SHOWWINDOW | WinApi.SWP_NOSIZE);
             }
             catch
             {

@@ -21,9 +21,9 @@ namespace CallaFen
     public static class GdiApi
     {
         public const uint SRCCOPY = 0x00CC0020;
-        const uint SRCINVERT = 0x00660046;
-        const uint SRCAND = 0x008800C6;
-        const uint SRCPAINT = 0x00EE0086;
+        public const uint SRCINVERT = 0x00660046;
+        public const uint SRCAND = 0x008800C6;
+        public const uint SRCPAINT = 0x00EE0086;
         public const uint BI_RGB = 0;
         public const uint DIB_RGB_COLORS = 0;
         public const int PS_SOLID = 0;

@@ -344,9 +344,10 @@ namespace CallaFen
             return true;
         }
 
-        const uint SWP_NOSIZE = 0x0001;
-        const uint SWP_NOMOVE = 0x0002;
-        const uint SWP_SHOWWINDOW = 0x0040;
+        public const uint SWP_NOSIZE = 0x0001;
+        public const uint SWP_NOMOVE = 0x0002;
+        public const uint SWP_SHOWWINDOW = 0x0040;
+        public const uint SWP_NOOWNERZORDER = 0x0200;
 
         /// <summary>
         /// Moves and sizes the window's control as the flags allow. As to the order, -1 (HWND_TOPMOST) makes
