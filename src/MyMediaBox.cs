@@ -219,7 +219,7 @@ namespace CallaFen
             }
             return _devices;
         }
-        void AddVRMFilter(IGraphBuilder gb)
+        void AddVMRFilter(IGraphBuilder gb)
         {
             vmr9 = new MyRenderer() as IBaseFilter;
             gb.AddFilter(vmr9, "VMR9"); 
@@ -244,7 +244,7 @@ namespace CallaFen
             // Handle forces the window to be created; events are delivered only while this control
             // has a handle.
             media_event_ex.SetNotifyWindow(Handle, WM_GRAPHNOTIFY, new IntPtr(0));
-            AddVRMFilter(graph_builder);
+            AddVMRFilter(graph_builder);
             bStop = false;
         }
         /// <summary>
@@ -731,12 +731,12 @@ namespace CallaFen
                         endpos = 0;
                     AMSeekingSeekingCapabilities pCapabilities;
                     media_seeking.GetCapabilities(out pCapabilities);
-                    int hausduration = media_seeking.IsFormatSupported(TimeFormat.MediaTime);
+                    int hrMediaTime = media_seeking.IsFormatSupported(TimeFormat.MediaTime);
                     if ((pCapabilities & AMSeekingSeekingCapabilities.CanGetDuration) == AMSeekingSeekingCapabilities.CanGetDuration)
                     {
                         // Switches to media time (100 ns units) only if it is supported and not
                         // already in use, so startpos, endpos and videolen share that unit.
-                        if (media_seeking.IsUsingTimeFormat(TimeFormat.MediaTime) != 0 && hausduration == 0)
+                        if (media_seeking.IsUsingTimeFormat(TimeFormat.MediaTime) != 0 && hrMediaTime == 0)
                         {
                             media_seeking.SetTimeFormat(TimeFormat.MediaTime);
                         }
