@@ -282,8 +282,8 @@ namespace CallaFen
         float sin_angle;
         UInt32 rc;
         int olddegree = 0;
-        System.Drawing.PointF[] p;
-        System.Drawing.PointF[] newp;
+        PointF[] p;
+        PointF[] newp;
         float minx;
         float miny;
         float maxx;
@@ -313,9 +313,9 @@ namespace CallaFen
                 rc = (UInt32)(BackColor.ToArgb() & 0xFFFFFF);
                 p = new PointF[4];
                 p[0] = new PointF(-0.5f, -0.5f);
-                p[1] = new PointF((float)Width - 0.5f, -0.5f);
-                p[2] = new PointF(-0.5f, (float)Height - 0.5f);
-                p[3] = new PointF((float)Width - 0.5f, (float)Height - 0.5f);
+                p[1] = new PointF(Width - 0.5f, -0.5f);
+                p[2] = new PointF(-0.5f, Height - 0.5f);
+                p[3] = new PointF(Width - 0.5f, Height - 0.5f);
 
                 newp = new PointF[4];
 
@@ -328,21 +328,21 @@ namespace CallaFen
                     newp[i].Y = p[i].Y;
                 }
 
-                minx = (float)(Math.Min(Math.Min(newp[0].X, newp[1].X), Math.Min(newp[2].X, newp[3].X)));
-                miny = (float)(Math.Min(Math.Min(newp[0].Y, newp[1].Y), Math.Min(newp[2].Y, newp[3].Y)));
-                maxx = (float)(Math.Max(Math.Max(newp[0].X, newp[1].X), Math.Max(newp[2].X, newp[3].X)));
-                maxy = (float)(Math.Max(Math.Max(newp[0].Y, newp[1].Y), Math.Max(newp[2].Y, newp[3].Y)));
+                minx = Math.Min(Math.Min(newp[0].X, newp[1].X), Math.Min(newp[2].X, newp[3].X));
+                miny = Math.Min(Math.Min(newp[0].Y, newp[1].Y), Math.Min(newp[2].Y, newp[3].Y));
+                maxx = Math.Max(Math.Max(newp[0].X, newp[1].X), Math.Max(newp[2].X, newp[3].X));
+                maxy = Math.Max(Math.Max(newp[0].Y, newp[1].Y), Math.Max(newp[2].Y, newp[3].Y));
                 newWidth = (int)(Math.Floor(maxx - minx + 0.5));
                 newHeight = (int)(Math.Floor(maxy - miny + 0.5));
                 // With this box ssx is 0. After the shift below it becomes -Width/2, so
                 // destination columns are measured from the centre.
-                ssx = (maxx + minx - (float)(newWidth - 1)) / 2.0f;
-                ssy = (maxy + miny - (float)(newHeight - 1)) / 2.0f;
-                newxcenteroffset = 0.5f * (float)newWidth;
-                newycenteroffset = 0.5f * (float)newHeight;
+                ssx = (maxx + minx - (newWidth - 1)) / 2.0f;
+                ssy = (maxy + miny - (newHeight - 1)) / 2.0f;
+                newxcenteroffset = 0.5f * newWidth;
+                newycenteroffset = 0.5f * newHeight;
 
-                ssx = ssx - 0.5f * (float)Width + 0f;
-                ssy = ssy - 0.5f * (float)Height + 0f;
+                ssx = ssx - 0.5f * Width;
+                ssy = ssy - 0.5f * Height;
 
                 bIsNewDC = false;
             }
@@ -394,10 +394,7 @@ namespace CallaFen
                         realy = cos_angle * oldy - sin_angle * oldx;
                         realx += newxcenteroffset;
                         realy += newycenteroffset;
-                        UInt32 rc_wrap;
-                        rc_wrap = GetPixelColorInterpolated(realx, realy, rc);
-
-                        *(wdp++) = rc_wrap;
+                        *(wdp++) = GetPixelColorInterpolated(realx, realy, rc);
                         oldx = oldx + 1;
                     }
                     oldy = oldy + 1;
@@ -559,8 +556,8 @@ namespace CallaFen
                 // zero-padded to 72 bytes.
                 net.buf[16] = 0;
                 net.buf[17] = 0;
-                net.buf[18] = (byte)((ushort)wFlag >> 8);
-                net.buf[19] = (byte)((ushort)(wFlag & 0xFF));
+                net.buf[18] = (byte)(wFlag >> 8);
+                net.buf[19] = (byte)(wFlag & 0xFF);
                 net.buf[20] = 0;
                 net.buf[21] = 0;
                 net.buf[22] = 0;
@@ -691,8 +688,8 @@ namespace CallaFen
                     net.buf[14] = 0x05;       //开始帧
                     net.buf[16] = 0;
                     net.buf[17] = 0;
-                    net.buf[18] = (byte)((ushort)wFlag >> 8);
-                    net.buf[19] = (byte)((ushort)(wFlag & 0xFF));
+                    net.buf[18] = (byte)(wFlag >> 8);
+                    net.buf[19] = (byte)(wFlag & 0xFF);
                     net.buf[20] = 0;
                     net.buf[21] = 0;
                     net.buf[22] = 0;
@@ -905,10 +902,10 @@ namespace CallaFen
             {
                 PcapSendQueue queue = new PcapSendQueue(QueueLength);
                 net.buf[16] = 0x05;       //开始帧
-                net.buf[18] = (byte)((UInt16)nPicStayToLyRec & 0xFF);
-                net.buf[19] = (byte)((UInt16)nPicStayToLyRec >> 8);
-                net.buf[20] = (byte)((UInt16)wFlag & 0xFF);
-                net.buf[21] = (byte)((UInt16)wFlag >> 8);
+                net.buf[18] = (byte)(nPicStayToLyRec & 0xFF);
+                net.buf[19] = (byte)(nPicStayToLyRec >> 8);
+                net.buf[20] = (byte)(wFlag & 0xFF);
+                net.buf[21] = (byte)(wFlag >> 8);
                 wFlag++;
 
                 queue.Add(net.buf, nSec, nMs);
@@ -926,10 +923,9 @@ namespace CallaFen
                      for (int x = 0; x < Width; x = x + 16)
                         if (Width - x >= 16)
                         {
-                            byte[] data = net.buf;
                             // Pins net.buf for the int pointer. Each tile writes 16*16 four-byte
                             // pixels, which is 1024 bytes from offset 21.
-                            fixed (byte* pBuf = data)
+                            fixed (byte* pBuf = net.buf)
                             {
                                 int* sendbuf_ptr = (int*)(pBuf + 21);
                                 int* old_ptr = (int*)bmp_data + y * Width + x;
@@ -942,9 +938,9 @@ namespace CallaFen
                                     }
                                 }
                             }
-                            data[16] = 0x04;   //数据帧
-                            data[19] = (byte)((x) / 16);    //x的起始位置/16
-                            data[20] = (byte)((y) / 16);
+                            net.buf[16] = 0x04;   //数据帧
+                            net.buf[19] = (byte)(x / 16);    //x的起始位置/16
+                            net.buf[20] = (byte)(y / 16);
                             queue.Add(net.buf, nSec, nMs);
                             AddStamp(ref nSec, ref nMs, WEIMIAO);
                         }
@@ -967,7 +963,7 @@ namespace CallaFen
                     lSend = msWait - lSend;
 
                     while (DateTime.Now.Subtract(swBusy).TotalMilliseconds < lSend)
-                        System.Windows.Forms.Application.DoEvents();
+                        Application.DoEvents();
                 }
 			}
         }

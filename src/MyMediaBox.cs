@@ -215,7 +215,7 @@ namespace CallaFen
             if (_devices == null)
             {
                 // Enumerated once per process; devices plugged in later are not seen.
-                _devices = (DsDevice[])DsDevice.GetDevicesOfCat(FilterCategory.VideoInputDevice);
+                _devices = DsDevice.GetDevicesOfCat(FilterCategory.VideoInputDevice);
             }
             return _devices;
         }
@@ -254,7 +254,7 @@ namespace CallaFen
         /// <returns>0:有Pin，其他:无</returns>
         int FindCrossbarPin(IAMCrossbar pxbar, PhysicalConnectorType PhyType, PinDirection pindir, out int pinindex)
         {
-            bool Input = pindir == PinDirection.Input ? true : false;
+            bool Input = pindir == PinDirection.Input;
             int count = 0;
             int count1 = 0;
             int err = pxbar.get_PinCounts(out count, out count1);
@@ -266,7 +266,7 @@ namespace CallaFen
 
             // get_PinCounts returns outputs first and inputs second, so inputs use the second
             // count.
-            int iCount = Input ? (int)count1 : (int)count;
+            int iCount = Input ? count1 : count;
             for (int pin = 0; pin < iCount; pin++)
             {
                 int pinRelated = 0;
@@ -437,7 +437,7 @@ namespace CallaFen
                 // Tunes to channel 0 so the tuner starts from a known channel.
                 unchecked
                 {
-                    tvtuner.put_Channel((int)0, AMTunerSubChannel.Default, AMTunerSubChannel.Default);
+                    tvtuner.put_Channel(0, AMTunerSubChannel.Default, AMTunerSubChannel.Default);
                 }
             }
 
@@ -530,9 +530,9 @@ namespace CallaFen
 
             int hr = 0;
             object capObj = null;
-            DirectShowLib.ISpecifyPropertyPages pProp = null;
-            DirectShowLib.DsCAUUID cauuid;
-            cauuid = new DirectShowLib.DsCAUUID();
+            ISpecifyPropertyPages pProp = null;
+            DsCAUUID cauuid;
+            cauuid = new DsCAUUID();
             try
             {
                 Guid cat = PinCategory.Capture;
@@ -549,7 +549,7 @@ namespace CallaFen
                         return false;
                 }
 
-                pProp = capObj as DirectShowLib.ISpecifyPropertyPages;
+                pProp = capObj as ISpecifyPropertyPages;
                 if (pProp == null)
                     return false;
                 //Get the ISpecifyPropertyPages for the filter
@@ -603,8 +603,6 @@ namespace CallaFen
         }
         public void LoadDVD()
         {
-            object videoObj = null;
-
             try
             {
                 graph_builder = new FilterGraph() as IFilterGraph2;
@@ -690,9 +688,6 @@ namespace CallaFen
             }
             catch (Exception ex)
             {
-                if (videoObj != null)
-                    Marshal.ReleaseComObject(videoObj);
-                videoObj = null;
                 // The caller sees bStop set, as after Load(string); the half-built graph is released.
                 Close();
                 bStop = true;

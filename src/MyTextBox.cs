@@ -95,7 +95,7 @@ namespace CallaFen
 			cf2.dyLineSpacing = (pt + (int)this.Font.Size) * 20; //1磅=20缇
 			cf2.dwMask = 0x10F; // PFM_STARTINDENT | PFM_RIGHTINDENT | PFM_OFFSET | PFM_ALIGNMENT | PFM_LINESPACING
 
-			WinApi.SendMessage(new System.Runtime.InteropServices.HandleRef(this, this.Handle), 
+			WinApi.SendMessage(new HandleRef(this, this.Handle), 
 				WinApi.EM_SETPARAFORMAT, 0, ref cf2);
 		}
 
@@ -106,7 +106,7 @@ namespace CallaFen
 			pf2.wAlignment = wAlign;
 			pf2.dwMask = WinApi.PARAFORMAT2.PFM_ALIGNMENT;
 
-			WinApi.SendMessage(new System.Runtime.InteropServices.HandleRef(this, this.Handle),
+			WinApi.SendMessage(new HandleRef(this, this.Handle),
 				WinApi.EM_SETPARAFORMAT, 0, ref pf2);
 		}
 
@@ -429,8 +429,8 @@ namespace CallaFen
 			float dpix = 96, dpiy = 96;
 
 			// EM_FORMATRANGE takes twips; at the fixed 96 dpi, 1440/96 = 15 twips per pixel.
-			rc.Bottom = (int)((float)Height * 1440 / dpiy);
-			rc.Right = (int)((float)Width * 1440 / dpix);
+			rc.Bottom = (int)(Height * 1440 / dpiy);
+			rc.Right = (int)(Width * 1440 / dpix);
 
 			// 指定打印范围，指定起始字符位置，以格式化下一页
 			WinApi.FORMATRANGE fmt;

@@ -18,7 +18,7 @@ namespace CallaFen
 		{
 			ScrollBarsEnabled = false;
 			// Kept hidden; content reaches the screen only through the WM_PRINT copy in DrawToDC.
-			this.Visible = false; // must be invisble
+			this.Visible = false; // must be invisible
 			Inverse = false;
 			bFinallypage = false;
 			bDocOk = false;
@@ -134,7 +134,7 @@ namespace CallaFen
 
 				if (i <= 0)
 				{
-                   _page_height = bmp.Height; ;
+                   _page_height = bmp.Height;
 				}
 				else
 				{

@@ -905,7 +905,7 @@ namespace CallaFen {
 			}
 			if (nB > 0) {
 				Graphics g = Graphics.FromHdc(dc.hDC);
-				Pen pen = new Pen(item.BorderColor, (float)nB);
+				Pen pen = new Pen(item.BorderColor, nB);
 				pen.Alignment = PenAlignment.Inset;
 				// A 1 px pen covers Width-1 so the line stays inside the item. Wider inset pens
 				// use the full size.
@@ -940,7 +940,7 @@ namespace CallaFen {
 				nB = 1;
 			}
 			if (nB > 0) {
-				Pen pen = new Pen(item.BorderColor, (float)nB);
+				Pen pen = new Pen(item.BorderColor, nB);
 				g.DrawRectangle(pen,
 					new Rectangle(item.Left, item.Top, item.Width - 1, item.Height - 1));
 				pen.Dispose();
@@ -1046,7 +1046,7 @@ namespace CallaFen {
 				}
 				if (!main_form.net.sending) {
 					// Scales by hub area relative to 256x128. A 512x256 hub gives 4.0.
-					float fRate = (float)(main_form.net.HubWidth * main_form.net.HubHeight) / (256f * 128f);
+					float fRate = main_form.net.HubWidth * main_form.net.HubHeight / (256f * 128f);
 					gdi_dc.Send(main_form.net, fRate);
 					++ nRecFrmNum;
 				}

@@ -38,7 +38,7 @@ namespace CallaFen
         }
         private bool _bAdvanceOnTime = true;
 
-        public static System.Collections.Generic.Dictionary<string, int> ppEntryEffect = new System.Collections.Generic.Dictionary<string, int>()
+        public static Dictionary<string, int> ppEntryEffect = new Dictionary<string, int>()
         {
             { ZjStr.str_Null, 0 },
             { ZjStr.str_Eff_Suiji, 1 },

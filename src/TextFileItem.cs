@@ -1,4 +1,3 @@
-using CallaFen;
 using System;
 using System.Windows.Forms;
 using System.IO;
