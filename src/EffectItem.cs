@@ -34,23 +34,8 @@ namespace CallaFen
                     {
                         (this as ImageFileItem).sameOpt = false;
                     }
-                    // Values that do not parse, or that fall below 1, are sent to the parent as 1
-                    // second.
-                    float tm = 1;
-                    try
-                    {
-                        tm = float.Parse(_EffectTime);
-                    }
-                    catch
-                    {
-                        tm = 1;
-                    }
-                    if (tm < 1.0)
-                    {
-                        tm = 1f;
-                    }
                     if (_parent != null)
-                        _parent.SetEffect(_EffectName, tm);
+                        _parent.SetEffect(_EffectName, EffectSeconds());
                 }
             }
         }
@@ -69,9 +54,21 @@ namespace CallaFen
                         (this as ImageFileItem).sameOpt = false;
                     }
 					if (_parent != null)
-						_parent.SetEffect(_EffectName, float.TryParse(_EffectTime, out float tm) && tm >= 1 ? tm : 1);
+						_parent.SetEffect(_EffectName, EffectSeconds());
                 }
             }
+        }
+
+        /// <summary>
+        /// The transition's length as the parent gets it: values that do not parse, or that fall
+        /// below 1, are sent as 1 second.
+        /// </summary>
+        protected float EffectSeconds()
+        {
+            float tm;
+            if (!float.TryParse(_EffectTime, out tm) || tm < 1)
+                tm = 1;
+            return tm;
         }
 
         protected string _stayTime;

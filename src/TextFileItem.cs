@@ -61,7 +61,7 @@ namespace CallaFen
                             text_box.Font = GetFont(_TextFont);
                         }
                         text_box.ResetPos();
-                        _parent.SetEffect(_EffectName, float.TryParse(_EffectTime, out float tm) && tm >= 1 ? tm : 1);
+                        _parent.SetEffect(_EffectName, EffectSeconds());
                     }
                 }
                 catch (IOException)
